@@ -13,11 +13,17 @@ namespace ICTDiagTool
         /// </summary>
         private string TosPath; 
 
+        /// <summary>
+        /// 閲覧のみ（同意操作なし）で表示するか
+        /// </summary>
+        private bool ViewOnly;
+
         private delegate void AgreementDelegate();
 
         public ToSForm()
         {
             TosPath = "";
+            ViewOnly = false;
             InitializeComponent();
             InitializeWebView2Async();
         }
@@ -37,6 +43,7 @@ namespace ICTDiagTool
         }
         public void SetViewOnly(bool Enable)
         {
+            ViewOnly = Enable;
             return;
         }
 
@@ -99,6 +106,11 @@ namespace ICTDiagTool
                 this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
                 Close();
                 return;
+            }
+            // 閲覧のみの場合は同意操作を隠す
+            if (ViewOnly)
+            {
+                _ = webView2_Terms.CoreWebView2.ExecuteScriptAsync("SetViewOnly(true);");
             }
         }
 
