@@ -99,10 +99,14 @@ public class CallProcess
             exitCode = -1;
         }
 
-        // Runs on both success and failure so the handle is never kept after the call.
+        // Runs on both success and failure so the handle is never kept after the call. An exited
+        // child has no window to close (Mono throws for it instead of returning false).
         if (hProcess != null)
         {
-            hProcess.CloseMainWindow();
+            if (!hProcess.HasExited)
+            {
+                hProcess.CloseMainWindow();
+            }
             hProcess.Close();
         }
 

@@ -32,26 +32,30 @@ namespace Microsoft.Web.WebView2.Core
 
         static DevToolsBrowser()
         {
-            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => CloseAll();
+            AppDomain.CurrentDomain.UnhandledException += (s, e) => CloseAll();
+        }
+
+        private static void CloseAll()
+        {
+            foreach (var browser in running.Keys)
             {
-                foreach (var browser in running.Keys)
-                {
-                    browser.Dispose();
-                }
-            };
+                browser.Dispose();
+            }
         }
 
         public async Task StartAsync(Rectangle bounds, string extraArguments)
         {
             profileFolder = Path.Combine(Path.GetTempPath(), "webview2-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(profileFolder);
+            Directory.CreateDirectory(Path.Combine(profileFolder, "Default"));
+            File.WriteAllText(Path.Combine(profileFolder, "Default", "Preferences"), "{\"translate\":{\"enabled\":false}}");
             var startInfo = new ProcessStartInfo(Environment.GetEnvironmentVariable("WEBVIEW2_BROWSER") ?? "chromium")
             {
                 Arguments = "--no-sandbox --no-first-run --no-default-browser-check --disable-gpu --disable-quic"
-                    + " --disable-background-networking --disable-component-update --disable-sync --disable-features=Translate"
+                    + " --disable-background-networking --disable-component-update --disable-sync --disable-features=Translate,TranslateUI --test-type --lang=ja"
                     + " --remote-debugging-port=0 --user-data-dir=\"" + profileFolder + "\""
                     + $" --window-position={bounds.X},{bounds.Y} --window-size={Math.Max(bounds.Width, 100)},{Math.Max(bounds.Height, 100)}"
-                    + " " + extraArguments + " --app=about:blank",
+                    + " " + extraArguments + " --app=data:text/html,",
                 UseShellExecute = false,
                 RedirectStandardError = true,
                 RedirectStandardOutput = true,
