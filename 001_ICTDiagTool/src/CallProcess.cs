@@ -54,10 +54,11 @@ namespace ICTDiagTool
 					ExeProcess.WaitForExit(waitsec);
 				}
 
-				// ReadToEnd blocks until the child closes stdout, so with no wait or timeout this
-				// still waits for exit before ExitCode is read.
+				// ReadToEnd blocks until the child closes stdout; the child may not have exited yet
+				// then, so it is waited for before ExitCode is read.
 				StandardOutput = ExeProcess.StandardOutput.ReadToEnd(); //標準出力を記録する場合
 				StandardError = ExeProcess.StandardError.ReadToEnd(); //標準エラー出力を記録する場合
+				ExeProcess.WaitForExit();
 				ReturnCode = ExeProcess.ExitCode;
 			}
 			catch (Exception)
