@@ -26,7 +26,8 @@ public sealed class ServerFixture : IDisposable
         {
             File.Copy(file, Path.Combine(DataFolder, Path.GetFileName(file)));
         }
-        server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(Source, "server.py")}\" --port 18080 --data \"{DataFolder}\"") { UseShellExecute = false });
+        server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(Source, "server.py")}\" --port 18080 --data \"{DataFolder}\"") { UseShellExecute = false, RedirectStandardError = true });
+        server.BeginErrorReadLine();
         for (int i = 0; i < 100 && !Listening(); i++)
         {
             Thread.Sleep(100);

@@ -1,0 +1,140 @@
+using System.Diagnostics;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using AngleSharp.Html.Parser;
+using Microsoft.Web.WebView2.WinForms;
+using Xunit;
+
+namespace ICTDiagTool.Tests;
+
+public class ServerTests(ServerFixture server)
+{
+    private static readonly string CurrentVersion = FileVersionInfo.GetVersionInfo(Application.ExecutablePath).FileVersion;
+
+    private uint VersionAnswer(string toolInfo)
+    {
+        string original = server.Information;
+        server.Information = Regex.Replace(original, "\"Tool_Info\": \\{[^}]*\\}", "\"Tool_Info\": " + toolInfo);
+        try
+        {
+            var info = new ServiceInfo();
+            Assert.True(info.GetInformation());
+            return info.CheckVersionInfo();
+        }
+        finally
+        {
+            server.Information = original;
+        }
+    }
+
+    [Fact]
+    public void VersionCheckAnswersFromNoticesServer()
+    {
+        Assert.Equal(0u, VersionAnswer($"{{\"Version\": \"{CurrentVersion}\", \"Release_Date\": \"\", \"Download_Url\": \"\", \"Reserve\": \"0\"}}"));
+        Assert.Equal(1u, VersionAnswer("{\"Version\": \"99.0.0\", \"Release_Date\": \"\", \"Download_Url\": \"\", \"Reserve\": \"0\"}"));
+        Assert.Equal(2u, VersionAnswer("{\"Version\": \"\", \"Release_Date\": \"\", \"Download_Url\": \"\", \"Reserve\": \"0\"}"));
+        Assert.Equal(3u, VersionAnswer("{\"Version\": \"99.0.0\", \"Release_Date\": \"\", \"Download_Url\": \"\", \"Reserve\": \"1\"}"));
+        Assert.Equal(3u, VersionAnswer("{\"Version\": \"x.y\", \"Release_Date\": \"\", \"Download_Url\": \"\", \"Reserve\": \"0\"}"));
+    }
+
+    [Fact]
+    public void NoticeWithEmptyFieldStopsVersionCheck()
+    {
+        string original = server.Information;
+        server.Information = original.Replace("\"Category\": \"お知らせ\"", "\"Category\": \"\"");
+        try
+        {
+            var info = new ServiceInfo();
+            Assert.True(info.GetInformation());
+            Assert.Equal(3u, info.CheckVersionInfo());
+        }
+        finally
+        {
+            server.Information = original;
+        }
+    }
+
+    [Fact]
+    public void InitialScreenListsCategoriesAndNotices()
+    {
+        var serviceInfo = new ServiceInfo();
+        Assert.True(serviceInfo.GetInformation());
+        using var initialScreen = new InitialScreenForm();
+        typeof(InitialScreenForm).GetProperty("serviceInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(initialScreen, serviceInfo);
+        Assert.True(ResourceUtils.CopyResourceFile("", "ICTDiagTool.Properties.Resources.InitialScreen.html", ""));
+        string page = Path.Combine(AppContext.BaseDirectory, "Resource", "InitialScreen.html");
+
+        Assert.True((bool)typeof(InitialScreenForm).GetMethod("CreateHtml", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(initialScreen, [page]));
+
+        var document = new HtmlParser().ParseDocument(File.ReadAllText(page));
+        Assert.Equal(["LAN環境", "セキュリティ"], document.QuerySelectorAll("#CategoryList p").Select(p => p.TextContent));
+        Assert.Equal(["N0003", "N0002"], document.QuerySelectorAll("#Information li").Select(li => li.Id));
+        Assert.Equal("2026年12月10日", document.QuerySelector("#N0003 .common-news-list-item-date").TextContent);
+        Assert.Equal("年末年始のサポート窓口について", document.QuerySelector("#N0003 .common-news-list-item-title").TextContent);
+    }
+
+    [Fact]
+    public void ErrorPageAnswerDecidesStartCheck()
+    {
+        string original = server.Information;
+        File.Delete(Path.Combine(server.DataFolder, "information.json"));
+        try
+        {
+            using var initialScreen = new InitialScreenForm();
+            var messageForm = Ui.Private<DisplayMessageForm>(initialScreen, "displayMessageForm");
+            var webView = Ui.Private<WebView2>(messageForm, "webView2_Message");
+            string shownPage = null;
+            // The page shown first gets its second button ("continue in safe mode").
+            messageForm.Shown += async (s, e) =>
+            {
+                while (webView.Source == null || !webView.Source.ToString().Contains("Error_"))
+                {
+                    await Task.Delay(100);
+                }
+                shownPage = Path.GetFileName(webView.Source.LocalPath);
+                await Ui.RunWhenLoaded(webView, shownPage, "document.querySelectorAll('button')[1].click()");
+            };
+
+            Assert.True(initialScreen.VersionCheck());
+
+            Assert.Equal(shownPage == "Error_Internet.html" ? 1u : 2u, initialScreen.SafeMode);
+            Assert.Contains(shownPage, new[] { "Error_Internet.html", "Error_Server.html" });
+            Assert.Equal(2u, messageForm.Response);
+        }
+        finally
+        {
+            server.Information = original;
+        }
+    }
+
+    [Fact]
+    public void SpeedIsMeasuredFromDownload()
+    {
+        var speed = new InternetSpeedCheck();
+
+        Assert.True(speed.DownloadCheck(new AppSettings { SpeedCheckURL = "http://127.0.0.1:18080/speedtest.bin" }.SpeedCheckURL, 1) > 0);
+    }
+
+    [Fact]
+    public void BrowserStartMergesLeaksAndUploadsResult()
+    {
+        var collected = new TransferData();
+        collected.Data.DiagnosisResult.results.Add(new DiagnosisResult.DiagnosisData { id = 205, evaluation = "@", appendix = "" });
+        Assert.True(collected.Save(""));
+        var scheme = new CustomUrlSchemeProc();
+
+        Assert.False(new CustomUrlSchemeProc().RecvDataFromServer("ict-shindan://open?rnd=unknown"));
+        Assert.True(scheme.RecvDataFromServer("ict-shindan://open?rnd=abc123"));
+        // The upload goes through; only the browser for the result page cannot start here.
+        scheme.SendDataToServer();
+
+        string uploaded = Path.Combine(server.DataFolder, "uploads", $"{scheme.serverCoopInfo.uid}_{scheme.serverCoopInfo.timestamp}.json");
+        var upload = JsonDocument.Parse(File.ReadAllText(uploaded).TrimStart('\uFEFF')).RootElement.GetProperty("Data");
+        Assert.Equal(2, upload.GetProperty("SecurityInfo").GetProperty("MailLeak").GetArrayLength());
+        Assert.Equal("C", upload.GetProperty("DiagnosisResult").GetProperty("results").EnumerateArray().Single(r => r.GetProperty("id").GetUInt32() == 205).GetProperty("evaluation").GetString());
+        var saved = new TransferData();
+        Assert.True(saved.Load(""));
+        Assert.Equal("0", saved.Data.SecurityInfo.hibpErrorFlg);
+        File.Delete(TransferData.JSON_PATH);
+    }
+}
