@@ -21,6 +21,10 @@ public sealed class ServerFixture : IDisposable
 
     public ServerFixture()
     {
+        if (Listening())
+        {
+            throw new InvalidOperationException("Port 18080 is already in use; stop the server running there first.");
+        }
         Directory.CreateDirectory(DataFolder);
         foreach (string file in Directory.GetFiles(Path.Combine(Source, "data")))
         {
