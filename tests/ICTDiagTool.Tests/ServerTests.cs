@@ -73,18 +73,30 @@ public class ServerTests(ServerFixture server)
         Assert.Equal("年末年始のサポート窓口について", document.QuerySelector("#N0003 .common-news-list-item-title").TextContent);
     }
 
-    [Fact]
-    public void ErrorPageAnswerDecidesStartCheck()
+    [Theory]
+    [InlineData("down", 1, true, 2u)]
+    [InlineData("down", 0, false, 0u)]
+    [InlineData("newer", 0, false, 0u)]
+    [InlineData("reserved", 0, false, 0u)]
+    [InlineData("current", -1, true, 0u)]
+    public void ErrorPageAnswerDecidesStartCheck(string serverState, int button, bool expected, uint safeMode)
     {
         string original = server.Information;
-        File.Delete(Path.Combine(server.DataFolder, "information.json"));
+        if (serverState == "down")
+        {
+            File.Delete(Path.Combine(server.DataFolder, "information.json"));
+        }
+        else
+        {
+            server.Information = original.Replace("\"2.0.0\"", serverState == "current" ? $"\"{CurrentVersion}\"" : "\"99.0.0\"")
+                .Replace("\"Reserve\": \"0\"", serverState == "reserved" ? "\"Reserve\": \"1\"" : "\"Reserve\": \"0\"");
+        }
         try
         {
             using var initialScreen = new InitialScreenForm();
             var messageForm = Ui.Private<DisplayMessageForm>(initialScreen, "displayMessageForm");
             var webView = Ui.Private<WebView2>(messageForm, "webView2_Message");
             string shownPage = null;
-            // The page shown first gets its second button ("continue in safe mode").
             messageForm.Shown += async (s, e) =>
             {
                 while (webView.Source == null || !webView.Source.ToString().Contains("Error_"))
@@ -92,14 +104,15 @@ public class ServerTests(ServerFixture server)
                     await Task.Delay(100);
                 }
                 shownPage = Path.GetFileName(webView.Source.LocalPath);
-                await Ui.RunWhenLoaded(webView, shownPage, "document.querySelectorAll('button')[1].click()");
+                await Ui.RunWhenLoaded(webView, shownPage, $"document.querySelectorAll('button')[{Math.Max(button, 0)}].click()");
             };
 
-            Assert.True(initialScreen.VersionCheck());
+            Assert.Equal(expected, initialScreen.VersionCheck());
 
-            Assert.Equal(shownPage == "Error_Internet.html" ? 1u : 2u, initialScreen.SafeMode);
-            Assert.Contains(shownPage, new[] { "Error_Internet.html", "Error_Server.html" });
-            Assert.Equal(2u, messageForm.Response);
+            // Without a network interface the internet page comes first; its safe mode is 1.
+            Assert.Equal(shownPage == "Error_Internet.html" ? safeMode / 2 : safeMode, initialScreen.SafeMode);
+            string expectedPage = serverState switch { "down" => "Error_Server.html", "newer" => "Error_Version.html", "reserved" => "Error_Service.html", _ => null };
+            Assert.Contains(shownPage, new[] { expectedPage, "Error_Internet.html" });
         }
         finally
         {

@@ -32,6 +32,26 @@ public class StartTests
     }
 
     [Fact]
+    public void MessagePagesThatCannotBeUnpackedAbortStartCheck()
+    {
+        ResourceUtils.DeleteResource();
+        string resource = Path.Combine(AppContext.BaseDirectory, "Resource");
+        File.WriteAllText(resource, "");
+        try
+        {
+            using var messageForm = new DisplayMessageForm();
+            Assert.Equal(DialogResult.Abort, messageForm.DialogResult);
+        }
+        finally
+        {
+            File.Delete(resource);
+        }
+        using var unpacked = new DisplayMessageForm();
+        Assert.Equal(DialogResult.None, unpacked.DialogResult);
+        Assert.True(File.Exists(Path.Combine(resource, "Error_Server.html")));
+    }
+
+    [Fact]
     public void UrlSchemeIsRegisteredAndRemoved()
     {
         var scheme = new CustomUrlSchemeProc();
