@@ -47,26 +47,15 @@ public class CollectionTests
         Assert.Equal(("Windows Defender", "Sun, 14 Dec 2026 08:30:00 GMT", 397568u), (product.DisplayName, product.Timestamp, product.ProductState));
     }
 
-    [Fact]
-    public void SubnetLargerThan24BitsIsNotScanned()
+    [Theory]
+    [InlineData("255.255.0.0", "192.168.10.1")]
+    [InlineData("255.255.255.0", "")]
+    public void AdapterLargerThan24BitsOrWithoutGatewayIsNotScanned(string subnet, string gateway)
     {
         var adapters = SampleAdapters();
         var adapter = adapters.adapters[0];
-        adapter.Subnet = "255.255.0.0";
-        adapters.adapters[0] = adapter;
-        var arp = new NetworkArpInfo();
-        arp.SetNetworkAdapterInfo(adapters, CancellationToken.None);
-
-        Assert.False(arp.GetInfo("", "", ""));
-        Assert.Empty(arp.networkDevices);
-    }
-
-    [Fact]
-    public void AdapterWithoutGatewayIsNotScanned()
-    {
-        var adapters = SampleAdapters();
-        var adapter = adapters.adapters[0];
-        adapter.Defaultgateway = "";
+        adapter.Subnet = subnet;
+        adapter.Defaultgateway = gateway;
         adapters.adapters[0] = adapter;
         var arp = new NetworkArpInfo();
         arp.SetNetworkAdapterInfo(adapters, CancellationToken.None);

@@ -138,17 +138,22 @@ public class DiagnosisTests
         File.Delete(path);
     }
 
+    private static AngleSharp.Html.Dom.IHtmlDocument ResultPage(TransferData transfer, uint safeMode)
+    {
+        var html = new ResultHtml { SavePath = Path.Combine(AppContext.BaseDirectory, "Resource") };
+        Directory.CreateDirectory(html.SavePath);
+        Assert.True(html.CreateHtml(transfer, safeMode));
+        return new HtmlParser().ParseDocument(File.ReadAllText(Path.Combine(html.SavePath, "DiagResult.html")));
+    }
+
     [Fact]
     public void ResultPageShowsScoresRanksAndMessage()
     {
         TransferData transfer = SampleData();
         Diagnose(transfer);
-        var html = new ResultHtml { SavePath = Path.Combine(AppContext.BaseDirectory, "Resource") };
-        Directory.CreateDirectory(html.SavePath);
 
-        Assert.True(html.CreateHtml(transfer, 0));
+        var page = ResultPage(transfer, 0);
 
-        var page = new HtmlParser().ParseDocument(File.ReadAllText(Path.Combine(html.SavePath, "DiagResult.html")));
         Assert.Equal("12", page.QuerySelector("#result-category-1 .common-score-value").TextContent);
         Assert.Equal("点/15点中", page.QuerySelector("#result-category-1 .common-score-unit").TextContent);
         Assert.Equal(["C", "A", "A", "A", "-", "A"], page.QuerySelectorAll("#result-category-2 .common-result").Select(e => e.GetAttribute("data-rank")));
@@ -164,16 +169,12 @@ public class DiagnosisTests
         TransferData transfer = SampleData();
         transfer.Data.SurveyAnswer.Answers[201] = ["はい"];
         Diagnose(transfer);
-        var html = new ResultHtml { SavePath = Path.Combine(AppContext.BaseDirectory, "Resource") };
-        Directory.CreateDirectory(html.SavePath);
 
-        Assert.True(html.CreateHtml(transfer, 2));
-        var page = new HtmlParser().ParseDocument(File.ReadAllText(Path.Combine(html.SavePath, "DiagResult.html")));
+        var page = ResultPage(transfer, 2);
         Assert.Contains("しばらく時間を空けてから", page.QuerySelector(".analysis-simple-highlighted-text").TextContent);
         Assert.NotNull(page.QuerySelector(".analysis-simple-result-button").GetAttribute("disabled"));
 
-        Assert.True(html.CreateHtml(transfer, 0));
-        page = new HtmlParser().ParseDocument(File.ReadAllText(Path.Combine(html.SavePath, "DiagResult.html")));
+        page = ResultPage(transfer, 0);
         Assert.Equal("マイページで診断結果やアドバイスを確認してください。", page.QuerySelector(".analysis-simple-highlighted-text").TextContent);
         Assert.EndsWith("icon_information.svg", page.QuerySelector(".analysis-simple-highlighted-icon").GetAttribute("src"));
     }
