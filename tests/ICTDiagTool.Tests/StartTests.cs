@@ -104,13 +104,18 @@ public class StartTests
     [Fact]
     public void TermsFromVersionDialogHideAgreement()
     {
-        using var terms = new ToSForm();
-        terms.SetViewOnly(true);
-        var webView = Ui.Private<WebView2>(terms, "webView2_Terms");
+        using var version = new VersionInfoForm();
+        var poll = new System.Windows.Forms.Timer { Interval = 200 };
         string hidden = null;
-
-        Ui.ShowDialog(terms, async () =>
+        poll.Tick += async (s, e) =>
         {
+            ToSForm terms = Application.OpenForms.OfType<ToSForm>().FirstOrDefault();
+            if (terms == null)
+            {
+                return;
+            }
+            poll.Stop();
+            var webView = Ui.Private<WebView2>(terms, "webView2_Terms");
             await Ui.RunWhenLoaded(webView, "ToS.html", "1");
             for (int i = 0; i < 50 && hidden != "true"; i++)
             {
@@ -118,6 +123,15 @@ public class StartTests
                 hidden = await webView.CoreWebView2.ExecuteScriptAsync("document.getElementById('Agreement').offsetParent === null");
             }
             terms.Close();
+        };
+
+        Ui.ShowDialog(version, () =>
+        {
+            poll.Start();
+            // The terms link of the version dialog; it shows the terms modally.
+            typeof(VersionInfoForm).GetMethod("linkLabel_ToS_LinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(version, [null, null]);
+            version.Close();
+            return Task.CompletedTask;
         });
 
         Assert.Equal("true", hidden);
