@@ -49,7 +49,7 @@ namespace Microsoft.Web.WebView2.Core
             profileFolder = Path.Combine(Path.GetTempPath(), "webview2-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(profileFolder, "Default"));
             File.WriteAllText(Path.Combine(profileFolder, "Default", "Preferences"), "{\"translate\":{\"enabled\":false}}");
-            var startInfo = new ProcessStartInfo(Environment.GetEnvironmentVariable("WEBVIEW2_BROWSER") ?? "chromium")
+            var startInfo = new ProcessStartInfo("chromium")
             {
                 Arguments = "--no-sandbox --no-first-run --no-default-browser-check --disable-gpu --disable-quic"
                     + " --disable-background-networking --disable-component-update --disable-sync --disable-features=Translate,TranslateUI --test-type --lang=ja"
