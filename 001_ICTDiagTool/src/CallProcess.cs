@@ -37,7 +37,10 @@ namespace ICTDiagTool
 				pStartInfo.RedirectStandardError = true;
 
 				//PG起動
-				var ExeProcess = Process.Start(pStartInfo);
+				using var ExeProcess = Process.Start(pStartInfo);
+				// Both outputs are read while the child runs, so neither pipe can fill up and stall it.
+				var OutputTask = ExeProcess.StandardOutput.ReadToEndAsync();
+				var ErrorTask = ExeProcess.StandardError.ReadToEndAsync();
 
 				// Zero skips waiting; negative waits with no limit (-1); positive is seconds, e.g.
 				// 5 becomes 5000 ms.
@@ -54,10 +57,10 @@ namespace ICTDiagTool
 					ExeProcess.WaitForExit(waitsec);
 				}
 
-				// ReadToEnd blocks until the child closes stdout; the child may not have exited yet
+				// The reads end when the child closes its output; the child may not have exited yet
 				// then, so it is waited for before ExitCode is read.
-				StandardOutput = ExeProcess.StandardOutput.ReadToEnd(); //標準出力を記録する場合
-				StandardError = ExeProcess.StandardError.ReadToEnd(); //標準エラー出力を記録する場合
+				StandardOutput = OutputTask.Result; //標準出力を記録する場合
+				StandardError = ErrorTask.Result; //標準エラー出力を記録する場合
 				ExeProcess.WaitForExit();
 				ReturnCode = ExeProcess.ExitCode;
 			}

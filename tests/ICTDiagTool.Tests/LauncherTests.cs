@@ -16,5 +16,8 @@ public class LauncherTests
         Assert.NotEqual(0, process.ExecCmd("/bin/sh", "-c \"exit 3\"", 0));
         Assert.Equal(0, process.ExecCmd("/bin/sh", "-c \"echo started\"", 0));
         Assert.Equal("started", process.StandardOutput.Trim());
+        // A child that writes more to stderr than a pipe holds before it ends its stdout.
+        Assert.True(Commands.EndInTime(() => process.ExecCmd("/bin/sh", "-c \"head -c 200000 /dev/zero >&2; echo started\"", 0)));
+        Assert.Equal(200000, process.StandardError.Length);
     }
 }

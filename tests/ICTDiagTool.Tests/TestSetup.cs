@@ -66,6 +66,12 @@ public sealed class ServerFixture : IDisposable
     }
 }
 
+internal static class Commands
+{
+    /// <summary>Runs the call on another thread; false when it has not returned within 20 seconds.</summary>
+    public static bool EndInTime(Func<int> call) => Task.Run(call).Wait(20000);
+}
+
 internal static class Ui
 {
     public static T Private<T>(object target, string name) =>
