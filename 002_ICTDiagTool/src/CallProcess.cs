@@ -19,7 +19,7 @@ public class CallProcess
     /// </summary>
     public string StandardError { get; set; }
     /// <summary>
-    /// Holds the running child only during ExecCmd or until Cancel; it is null at all other times.
+    /// Holds the running child only during ExecCmd; it is null at all other times.
     /// </summary>
     public Process? hProcess { get; set; }
 
@@ -57,9 +57,11 @@ public class CallProcess
             proc.RedirectStandardOutput = true;
             proc.RedirectStandardError = true;
             
-            // Output is redirected, so the child blocks if its pipe buffers fill while no one
-            // reads; a long wait here can therefore stall until the timeout.
+            // Output is redirected; both streams are read while the child runs, so neither pipe
+            // can fill up and stall it.
             hProcess = Process.Start(proc);
+            Task<string> stdout = hProcess!.StandardOutput.ReadToEndAsync();
+            Task<string> stderr = hProcess!.StandardError.ReadToEndAsync();
 
             if (waitsec != 0)
             {
@@ -84,12 +86,13 @@ public class CallProcess
             }
             
             // プロセスの標準出力、標準エラーの値を取得する
-            StandardOutput = hProcess!.StandardOutput.ReadToEnd();
-            // stdout is read to the end before stderr, so a child that writes a lot to stderr can
-            // block this read.
-            StandardError = hProcess!.StandardError.ReadToEnd();
-            // If the wait timed out and the child is still running, ExitCode throws and the result
-            // becomes -1.
+            // If it was not waited for, or the wait timed out, the child is still running: its
+            // output is left unread, and ExitCode throws so the result becomes -1.
+            if (hProcess!.HasExited)
+            {
+                StandardOutput = stdout.Result;
+                StandardError = stderr.Result;
+            }
             exitCode = hProcess!.ExitCode;
         }
         catch (Exception)
@@ -137,13 +140,12 @@ public class CallProcess
     /// </summary>
     public void Cancel()
     {
-        // Close releases the handle but does not kill the child; CloseMainWindow has no effect on
-        // a windowless process.
-        if (hProcess != null)
+        // A child without a window is killed; ExecCmd, which is waiting for it, then releases the
+        // handle.
+        Process? running = hProcess;
+        if (running != null && !running.HasExited && !running.CloseMainWindow())
         {
-            hProcess.CloseMainWindow();
-            hProcess.Close();
-            hProcess = null;
+            running.Kill();
         }
     }
 

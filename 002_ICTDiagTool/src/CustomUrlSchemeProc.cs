@@ -191,11 +191,11 @@ public class CustomUrlSchemeProc
 
                 // Writing under HKEY_CLASSES_ROOT needs admin rights; failures are caught and
                 // reported as false.
-                RegistryKey regkey = Registry.ClassesRoot.CreateSubKey("ict-shindan");
+                using RegistryKey regkey = Registry.ClassesRoot.CreateSubKey("ict-shindan");
                 // An empty "URL Protocol" value is what makes Windows treat the key as a link
                 // handler.
                 regkey.SetValue("URL Protocol", "");
-                RegistryKey regkey2 = regkey.CreateSubKey("shell").CreateSubKey("open").CreateSubKey("command");
+                using RegistryKey regkey2 = regkey.CreateSubKey(@"shell\open\command");
                 // The executable path is quoted so paths with spaces work; %1 passes the full link
                 // as the argument.
                 com = string.Format("\"{0}\" %1", Environment.ProcessPath);

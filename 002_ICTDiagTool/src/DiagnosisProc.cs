@@ -723,7 +723,7 @@ namespace ICTDiagTool
                     dateValue = DateTime.Parse(strValue);
 
                     //対象となったデータが年月ならその年月に変換して比較を行う
-                    if (strTarget.Length > strValue.Length)
+                    if (strTarget.Length < strValue.Length)
                     {
                         dateValue = new DateTime(dateValue.Year, dateValue.Month, dateTarget.Day);
 

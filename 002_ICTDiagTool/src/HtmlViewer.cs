@@ -144,15 +144,14 @@ namespace ICTDiagTool
         /// <summary>
         /// WebView2コントロールを初期化する
         /// </summary>
-        private async void InitializeWebView2Async()
+        private async Task InitializeWebView2Async()
         {
             // The browser user data goes into the shared Windows temp folder and not into a
             // per-user profile.
             var webView2CacheFolder = Environment.ExpandEnvironmentVariables(@"%windir%\temp" + @"\webview2cache");
             var env = await CoreWebView2Environment.CreateAsync(null, webView2CacheFolder, new CoreWebView2EnvironmentOptions());
-            // EnsureCoreWebView2Async must finish before CoreWebView2 is used below. Since this is
-            // async void, Load carries on while it is still pending, and any exceptions are not
-            // seen by the caller.
+            // EnsureCoreWebView2Async must finish before CoreWebView2 is used below. Load carries
+            // on with the layout while it is pending, and waits for it before the page is set.
             await webView2_Contents.EnsureCoreWebView2Async(env);
             webView2_Contents.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;      // デフォルトのコンテキストメニューを無効
             webView2_Contents.CoreWebView2.Settings.AreBrowserAcceleratorKeysEnabled = false;   // ブラウザ加速器キーを無効化
@@ -165,16 +164,19 @@ namespace ICTDiagTool
         /// </summary>
         /// <param name="sender">呼出し元コンストラクタ</param>
         /// <param name="e">画面イベント</param>
-        private void HtmlViewer_Load(object sender, EventArgs e)
+        private async void HtmlViewer_Load(object sender, EventArgs e)
         {
             //WebView2の初期化
-            InitializeWebView2Async();
+            Task initializeTask = InitializeWebView2Async();
 
             //デザイン初期化
             InitializeView();
 
             //HTMLファイルを読み込むのは後回し
             //webView2_Contentsが規定されているParent要素内にある場合に、reasourceに登録されているhtmlを読み込むと「ActiveXControl...」エラーが発生するため。
+            // Setting Source before the initialisation ends would start WebView2 with its default
+            // environment, and the initialisation above would then fail.
+            await initializeTask;
             LoadHtml();
             // The title is centred once right after layout, because SizeChanged may not fire
             // before the first paint.
@@ -302,9 +304,10 @@ namespace ICTDiagTool
                         ResourceUtils.CopyResourceFile("", "ICTDiagTool.Properties.Resources.FAQ.html", "");
                     }
 
-                    // Each click opens a new modeless FAQ viewer. DelHtmlFlag keeps its default of
-                    // true, so closing that viewer deletes FAQ.html.
+                    // Each click opens a new modeless FAQ viewer. Closing it keeps FAQ.html, which
+                    // other viewers and the initial screen also show.
                     HtmlViewer htmlView = new HtmlViewer();
+                    htmlView.DelHtmlFlag = false;
                     htmlView.HeaderTitle = "よくある質問";
                     htmlView.HtmlPath = outPath;
                     htmlView.CloseButtonPlace = HtmlViewer.ButtonPlace.Bottom;
@@ -440,13 +443,14 @@ namespace ICTDiagTool
         /// アプリを終了する
         /// </summary>
         private delegate void CloseAppDelegate(DialogResult result, int wait);
-        private void CloseApp(DialogResult result, int wait)
+        private async void CloseApp(DialogResult result, int wait)
         {
             // メインスレッドを処理を継続するため待機
             if (wait > 0)
             {
-                // The wait is given in seconds, so wait=3 blocks the calling thread for 3000 ms.
-                System.Threading.Thread.Sleep(wait * 1000);
+                // The wait is given in seconds, so wait=3 closes after 3000 ms while the window
+                // goes on working.
+                await Task.Delay(wait * 1000);
             }
 
             // Clearing CloseConfirm makes FormClosing skip the exit confirmation for closes that a
@@ -511,8 +515,7 @@ namespace ICTDiagTool
                     System.Threading.Tasks.Task.Run(() => {
                         this.Invoke(new OpenURLDelegate(OpenURL), appSettings.AuthServer);
                         // This runs only after the OpenURL Invoke has returned. CloseApp then
-                        // sleeps 3 seconds on the UI thread before closing, so the window stays
-                        // frozen during that wait.
+                        // waits 3 seconds before closing, without blocking the UI thread.
                         this.Invoke(new CloseAppDelegate(CloseApp), DialogResult.OK, 3);
                     });
                 }

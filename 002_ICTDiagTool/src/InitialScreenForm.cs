@@ -49,23 +49,23 @@ namespace ICTDiagTool
         {
             string htmlpath = "";
 
-            // キャッシュの格納先を指定
-            string cachepath = Environment.ExpandEnvironmentVariables("%windir%\\temp\\webview2cache");
-
-            // CoreWebView2Environmentを作成
-            CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, cachepath, new CoreWebView2EnvironmentOptions());
-            
-            // CoreWebView2を初期化
-            await webView2_InitialScreen.EnsureCoreWebView2Async(env);
-            
-            // 各種設定
-            webView2_InitialScreen.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;         // コンテキストメニューを表示するか
-            webView2_InitialScreen.CoreWebView2.Settings.AreBrowserAcceleratorKeysEnabled = false;      // ブラウザアクセラレーターキー(Control+F, Control+R, Control+Mなど)を表示するか
-            webView2_InitialScreen.CoreWebView2.Settings.IsStatusBarEnabled = false;                    // 右下のステータスバーを表示するか
-            webView2_InitialScreen.CoreWebView2.NewWindowRequested += new EventHandler<CoreWebView2NewWindowRequestedEventArgs>(webView2_InitialScreen_NewWindowRequested);
-
             try
             {
+                // キャッシュの格納先を指定
+                string cachepath = Environment.ExpandEnvironmentVariables("%windir%\\temp\\webview2cache");
+
+                // CoreWebView2Environmentを作成
+                CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, cachepath, new CoreWebView2EnvironmentOptions());
+
+                // CoreWebView2を初期化
+                await webView2_InitialScreen.EnsureCoreWebView2Async(env);
+
+                // 各種設定
+                webView2_InitialScreen.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;         // コンテキストメニューを表示するか
+                webView2_InitialScreen.CoreWebView2.Settings.AreBrowserAcceleratorKeysEnabled = false;      // ブラウザアクセラレーターキー(Control+F, Control+R, Control+Mなど)を表示するか
+                webView2_InitialScreen.CoreWebView2.Settings.IsStatusBarEnabled = false;                    // 右下のステータスバーを表示するか
+                webView2_InitialScreen.CoreWebView2.NewWindowRequested += new EventHandler<CoreWebView2NewWindowRequestedEventArgs>(webView2_InitialScreen_NewWindowRequested);
+
                 // Webページをホスティング可能な場所に置く
                 string[] resourceFileName = {"ICTDiagTool.Properties.Resources.InitialScreen.html",
                                          "ICTDiagTool.Properties.Resources.Information.html",
@@ -388,6 +388,8 @@ namespace ICTDiagTool
             {
                 return false;
             }
+            // A page made at an earlier start (-outsideresource keeps it) already holds the lists.
+            node.InnerHtml = "";
 
             foreach(var val in survey.Category.Values)
             {
@@ -405,6 +407,7 @@ namespace ICTDiagTool
             {
                 return false;
             }
+            node.InnerHtml = "";
             foreach (ServiceInfo.Notices val in serviceInfo.Notice_List)
             {
                 IElement li_element = document.CreateElement("li");
@@ -483,6 +486,8 @@ namespace ICTDiagTool
             {
                 return false;
             }
+            // A page made at an earlier start (-outsideresource keeps it) already holds the list.
+            node.InnerHtml = "";
 
             foreach (ServiceInfo.Notices val in serviceInfo.Notice_List)
             {

@@ -67,7 +67,7 @@ namespace ICTDiagTool
                     stopWatch.Reset();
 
                     // インターネット速度計測用サーバー応答取得
-                    HttpResponseMessage res = await client.GetAsync(server, HttpCompletionOption.ResponseHeadersRead);
+                    using HttpResponseMessage res = await client.GetAsync(server, HttpCompletionOption.ResponseHeadersRead);
                     if (res.StatusCode != System.Net.HttpStatusCode.OK)
                     {
                         //取得に失敗した場合は、５秒おきに２回 応答取得リトライ
@@ -104,8 +104,11 @@ namespace ICTDiagTool
                     System.Threading.Thread.Sleep(WaitSec);
                 }
             }
+            client.Dispose();
             if(bps.Count > 0)
             {
+                // A result of an earlier call is not part of this average.
+                Download = 0;
                 foreach (var bit in bps)
                 {
                     Download += bit;

@@ -58,7 +58,7 @@ namespace ICTDiagTool
             string createdDate = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
             string logContent = "";
 
-            if (level <= Level)
+            if (level >= Level)
             {
                 logContent = string.Format("{0} [{1}] : {2}", createdDate, level.ToString(), message);
 

@@ -539,7 +539,7 @@ namespace ICTDiagTool
         private bool CheckService(string ServiceName, bool beRun)
         {
             // 指定したServiceを取得する
-            ServiceController scService = new ServiceController(ServiceName);
+            using ServiceController scService = new ServiceController(ServiceName);
             try
             {
                 if (beRun)

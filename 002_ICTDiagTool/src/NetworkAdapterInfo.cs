@@ -117,9 +117,8 @@ namespace ICTDiagTool
             bool retVal = true;
             int index = 0;
             Logger logger = new Logger();
-            // One instance is reused across all adapters; fields not overwritten by the next
-            // adapter (Ipv6, Subnet, Macaddress, Speed and others) keep the previous adapter's
-            // values.
+            // A new instance is taken for each adapter, so a value the adapter lacks stays empty
+            // instead of keeping the previous adapter's.
             NetworkAdapter information = new NetworkAdapter();
             ManagementObjectSearcher mosConfig;
             ManagementObjectSearcher mosAdapter;
@@ -192,6 +191,7 @@ namespace ICTDiagTool
             {
                 if ((bool)adapter["IPEnabled"])
                 {
+                    information = new NetworkAdapter();
                     if (adapter["Description"] != null)
                     {
                         information.Adaptername = (string)adapter["Description"];
@@ -298,37 +298,41 @@ namespace ICTDiagTool
                         string sys32Folder = Environment.GetFolderPath(Environment.SpecialFolder.System);
                         startInfo.FileName = $"{sys32Folder}\\netsh.exe";
                         startInfo.Arguments = "wlan show interface";
-                        var fileVersionInfo = FileVersionInfo.GetVersionInfo(startInfo.FileName);
-                        startInfo.RedirectStandardOutput = true;
-                        startInfo.RedirectStandardError = true;
-                        // netsh builds 26100 and later are read as UTF-8; older builds use the
-                        // default console encoding, and the Japanese labels parsed below depend on
-                        // that.
-                        if (fileVersionInfo.FileBuildPart >= 26100)
-                        {
-                            startInfo.StandardOutputEncoding = System.Text.Encoding.UTF8;
-                            startInfo.StandardErrorEncoding = System.Text.Encoding.UTF8;
-                        }
-                        startInfo.CreateNoWindow = true;
-                        startInfo.UseShellExecute = false;
                         Process process = new Process();
+                        string stdError = "";
                         try
                         {
-                            // If the start fails, the empty Process created above stays in place
-                            // and reading StandardOutput below throws; retVal is not returned in
-                            // that case.
+                            var fileVersionInfo = FileVersionInfo.GetVersionInfo(startInfo.FileName);
+                            startInfo.RedirectStandardOutput = true;
+                            startInfo.RedirectStandardError = true;
+                            // netsh builds 26100 and later are read as UTF-8; older builds use the
+                            // default console encoding, and the Japanese labels parsed below depend on
+                            // that.
+                            if (fileVersionInfo.FileBuildPart >= 26100)
+                            {
+                                startInfo.StandardOutputEncoding = System.Text.Encoding.UTF8;
+                                startInfo.StandardErrorEncoding = System.Text.Encoding.UTF8;
+                            }
+                            startInfo.CreateNoWindow = true;
+                            startInfo.UseShellExecute = false;
+                            // If netsh cannot be run, the adapter is kept without Wi-Fi details and
+                            // the result is false.
                             process = Process.Start(startInfo);
+                            // stdout is read to the end before waiting, so a full pipe buffer cannot
+                            // stall netsh; stderr is read only after that and is not used.
+                            stdError = process.StandardOutput.ReadToEnd();
+                            string stdErr = process.StandardError.ReadToEnd();
+                            //プロセスの終了を待つ
+                            process.WaitForExit(3000);
                         }
                         catch (Exception)
                         {
                             retVal = false;
                         }
-                        // stdout is read to the end before waiting, so a full pipe buffer cannot
-                        // stall netsh; stderr is read only after that and is not used.
-                        string stdError = process.StandardOutput.ReadToEnd();
-                        string stdErr = process.StandardError.ReadToEnd();
-                        //プロセスの終了を待つ
-                        process.WaitForExit(3000);
+                        finally
+                        {
+                            process.Dispose();
+                        }
                         strArray = stdError.Split("\r\n");
                         // netsh prints MAC addresses with colons in lowercase, while WMI gives
                         // uppercase; lowercasing makes the Contains match work.
@@ -345,7 +349,7 @@ namespace ICTDiagTool
                                 f = true;
                             }
                             if (!f) continue;
-                            if (strArray[j].Contains("物理アドレス") && strArray[j].Contains(macAddr) == true)
+                            if (macAddr.Length > 0 && strArray[j].Contains("物理アドレス") && strArray[j].Contains(macAddr) == true)
                             {
                                 // The inner scan starts from the block's name line and stops at
                                 // the next "名前" line, so only the matched interface's fields are

@@ -191,8 +191,9 @@ namespace ICTDiagTool {
                 }
             }
 
-            // Each CSV is read twice, once per column, and then deleted; a failed read leaves the
-            // lists empty and sets the result to false, but the scan still runs.
+            // Each CSV is read twice, once per column, and then deleted unless it came from the
+            // oui folder (-outsideresource); a failed read leaves the lists empty and sets the
+            // result to false, but the scan still runs.
             strPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\') + "\\oui\\oui.csv";
             if (ReadCsvFile(strPath, ouiLists, "Organization Name") == false) {
                 bResult = false;
@@ -203,7 +204,9 @@ namespace ICTDiagTool {
             }
 
             try {
-                File.Delete(strPath);
+                if (index == -1) {
+                    File.Delete(strPath);
+                }
             }
             catch {
 
@@ -233,7 +236,9 @@ namespace ICTDiagTool {
             }
 
             try {
-                File.Delete(strPath);
+                if (index == -1) {
+                    File.Delete(strPath);
+                }
             }
             catch {
 
@@ -262,7 +267,9 @@ namespace ICTDiagTool {
             }
 
             try {
-                File.Delete(strPath);
+                if (index == -1) {
+                    File.Delete(strPath);
+                }
             }
             catch {
 
@@ -410,6 +417,9 @@ namespace ICTDiagTool {
                     catch {
                         arpTmp.Computername = "";
                         bResult = false;
+                    }
+                    finally {
+                        proc.Dispose();
                     }
                 }
                 else {

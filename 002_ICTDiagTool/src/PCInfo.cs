@@ -523,14 +523,14 @@ namespace ICTDiagTool
 
             try
             {
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
+                using Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
                 if (key != null)
                 {
                     foreach (string regName in key.GetSubKeyNames())
                     {
                         invalid = true;
 
-                        Microsoft.Win32.RegistryKey targetKey = key.OpenSubKey(regName);
+                        using Microsoft.Win32.RegistryKey targetKey = key.OpenSubKey(regName);
 
                         appInfo.DisplayName = "";
                         appInfo.DisplayVersion = "";
@@ -684,7 +684,10 @@ namespace ICTDiagTool
             string args = "/batteryreport /duration 1 /output \"" + filePath + "\" /XML";
             try
             {
-                _ = process.ExecCmd(callProcFileName, args, 60);
+                if (process.ExecCmd(callProcFileName, args, 60) != 0)
+                {
+                    ret = false;
+                }
             }
             catch (Exception)
             {
@@ -692,10 +695,14 @@ namespace ICTDiagTool
             }
             process = null;
 
+            // powercfg failed or timed out: no report of this run to read (a file there is older)
+            if (ret == false)
+            {
+                return ret;
+            }
+
             // 記録したバッテリー情報をXMLとして読み込み
             XmlDocument xDoc = new XmlDocument();
-            // Load throws if powercfg produced no file, and nothing here catches it, so the
-            // exception propagates to the caller.
             xDoc.Load(filePath);
 
             // <Batteries>要素の中から<Battery>要素を検索
@@ -862,8 +869,8 @@ namespace ICTDiagTool
                 this.printerInfo.Add(printerInfo);
             }
 
-            // This is always false when the method reaches the end, even after collecting
-            // printers; only the early exit also returns false.
+            ret = true;
+
             return ret;
         }
     }

@@ -120,7 +120,8 @@ namespace ICTDiagTool
                 pos = resourceName.Length;
                 fileName = resourcePath[pos..];
                 // Every dot after the prefix becomes a folder separator, so "css.site.css" maps to
-                // css\site\css; the extension is restored by the replacements below.
+                // css\site\css; the extension is restored below by turning the last separator back
+                // into a dot.
                 filePath = targetFolder + @"\" + fileName.Replace('.', '\\');
 
                 // Text assets are re-encoded as UTF-8 with a trailing newline added by WriteLine;
@@ -131,19 +132,13 @@ namespace ICTDiagTool
                  || (fileName.EndsWith(".html"))
                  || (fileName.EndsWith(".csv")))
                 {
-                    // These replacements act on the whole path, not just the last segment, so any
-                    // folder whose name starts with "css", "js", "html" or "csv" after a backslash
-                    // is also rewritten.
-                    filePath = filePath.Replace(@"\css", ".css");
-                    filePath = filePath.Replace(@"\js", ".js");
-                    filePath = filePath.Replace(@"\html", ".html");
-                    filePath = filePath.Replace(@"\csv", ".csv");
+                    filePath = filePath.Remove(filePath.LastIndexOf('\\'), 1).Insert(filePath.LastIndexOf('\\'), ".");
                     // The mapped path has nested folders that may not exist yet, so they are
                     // created before the file is opened.
                     Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                     resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourcePath);
                     resourceText = new(resourceStream);
-                    StreamWriter sw = new(filePath, false, Encoding.UTF8);
+                    using StreamWriter sw = new(filePath, false, Encoding.UTF8);
                     sw.WriteLine(resourceText.ReadToEnd());
                     sw.Close();
                     resourceText.Close();
@@ -158,10 +153,7 @@ namespace ICTDiagTool
                       || (fileName.EndsWith(".png")))
                 {
 
-                    filePath = filePath.Replace(@"\svg", ".svg");
-                    filePath = filePath.Replace(@"\jpg", ".jpg");
-                    filePath = filePath.Replace(@"\jpeg", ".jpeg");
-                    filePath = filePath.Replace(@"\png", ".png");
+                    filePath = filePath.Remove(filePath.LastIndexOf('\\'), 1).Insert(filePath.LastIndexOf('\\'), ".");
                     Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                     resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourcePath);
                     BinaryReader br = new(resourceStream);
@@ -189,6 +181,12 @@ namespace ICTDiagTool
                 log.WriteLog(ex.ToString(), Logger.LogLevel.Error);
                 bRtn = false;
             }
+            finally
+            {
+                resourceData?.Close();
+                resourceText?.Close();
+                resourceStream?.Close();
+            }
             return bRtn;
         }
 
@@ -205,6 +203,11 @@ namespace ICTDiagTool
             bool bRtn = false;
 
             targetFolder = AppContext.BaseDirectory.TrimEnd('\\') + @"\Resource";
+            // With -outsideresource the folder holds the pages that the user put there.
+            if (Array.IndexOf(Environment.GetCommandLineArgs(), "-outsideresource") != -1)
+            {
+                return true;
+            }
 
             try
             {
@@ -508,7 +511,7 @@ namespace ICTDiagTool
 
                 htmlDoc.ToHtml(wtr);
                 // Writes UTF-8 and overwrites any previous result.
-                StreamWriter sw = new(htmlPath, false, Encoding.UTF8);
+                using StreamWriter sw = new(htmlPath, false, Encoding.UTF8);
                 sw.WriteLine(wtr);
                 sw.Close();
 
@@ -539,7 +542,8 @@ namespace ICTDiagTool
                 return;
             }
 
-            foreach (string resourcePath in resourceFileNames)
+            // The result page written by CreateHtml is deleted with them.
+            foreach (string resourcePath in resourceFileNames.Append(resourceName + "DiagResult.html"))
             {
                 if (!resourcePath.StartsWith(resourceName))
                 {
@@ -724,8 +728,7 @@ namespace ICTDiagTool
             float W = this.ClientSize.Width;
             float H = this.ClientSize.Height;
 
-            System.Drawing.Drawing2D.GraphicsPath path;
-            path = new System.Drawing.Drawing2D.GraphicsPath();
+            using System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();
             pevent.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             path.StartFigure();
             // The two half-circle arcs have a diameter equal to the height and sit at each end,
@@ -734,7 +737,9 @@ namespace ICTDiagTool
             path.AddArc(X + 2, Y, H, H, 90, 180);
             path.AddArc(W - H - 2, Y, H, H, 270, 180);
             path.CloseFigure();
+            Region? oldRegion = this.Region;
             this.Region = new Region(path);
+            oldRegion?.Dispose();
 
             base.OnPaint(pevent);
 

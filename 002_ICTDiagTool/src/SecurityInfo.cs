@@ -252,7 +252,7 @@ namespace ICTDiagTool
                 scope.Path.NamespacePath = strScope[1];
                 mgmtObjSearcher = new ManagementObjectSearcher(scope, query);
 
-                if (!GetSecurityAppInfo(mgmtObjSearcher))
+                if (!GetSecurityAppInfo(mgmtObjSearcher, IPAddress))
                 {
                     bRet = false;
                 }
@@ -299,7 +299,7 @@ namespace ICTDiagTool
                 // Get current security software
                 mgmtObjSearcher = new ManagementObjectSearcher(strScope[1], strQuery[1]);
 
-                if (!GetSecurityAppInfo(mgmtObjSearcher))
+                if (!GetSecurityAppInfo(mgmtObjSearcher, IPAddress))
                 {
                     bRet = false;
                 }
@@ -328,7 +328,7 @@ namespace ICTDiagTool
                 string strTempPath = System.IO.Path.GetTempPath() + strFileName;
                 CallProcess proc = new CallProcess();
 
-                if (proc.ExecCmd("SecEdit.exe", "/export /areas SECURITYPOLICY /cfg " + strTempPath, 60) == -1)
+                if (proc.ExecCmd("SecEdit.exe", "/export /areas SECURITYPOLICY /cfg \"" + strTempPath + "\"", 60) == -1)
                 {
                     bRet = false;
                 }
@@ -377,7 +377,8 @@ namespace ICTDiagTool
                 foreach (ManagementObject wmi in mgmtObjSearcher.Get())
                 {
                     hotFix.hotFixID = (string)wmi["HotFixID"];
-                    strInstalledOn = (string)wmi["InstalledOn"];
+                    // An update without an install date gives an empty date.
+                    strInstalledOn = (string)wmi["InstalledOn"] ?? "";
                     // Reorders a slash date from month/day/year to year/MM/DD, so 3/7/2024 becomes
                     // 2024/03/07.
                     hotFix.installedOn = ConvertInstalledOnFormat(strInstalledOn);
@@ -395,11 +396,11 @@ namespace ICTDiagTool
         }
 
         /// <summary>
-        /// Adds antivirus products to SecurityApps. Names other than "Windows Defender" are kept
-        /// only if one of their reported executables exists on this PC. This file check runs on the
-        /// local file system even in remote mode.
+        /// Adds antivirus products to SecurityApps. On this PC, names other than "Windows Defender"
+        /// are kept only if one of their reported executables exists; a remote PC's files are not
+        /// on this disk, so its products are all kept.
         /// </summary>
-        private bool GetSecurityAppInfo(ManagementObjectSearcher mgmtObjSearcher)
+        private bool GetSecurityAppInfo(ManagementObjectSearcher mgmtObjSearcher, string IPAddress)
         {
             SecurityApp sApp;
             sApp = new SecurityApp();
@@ -418,7 +419,7 @@ namespace ICTDiagTool
 
                     // The comparison ignores case, so "windows defender" also skips the file
                     // check.
-                    if (String.Compare(sApp.DisplayName, "Windows Defender", true) != 0)
+                    if (IPAddress == "" && String.Compare(sApp.DisplayName, "Windows Defender", true) != 0)
                     {
                         List<string> sPaths = new List<string>();
                         string strPath = "";
@@ -462,9 +463,9 @@ namespace ICTDiagTool
                         }
                     }
 
-                    // nCount is the index into SecurityApps. An earlier entry with the same name
-                    // (trailing spaces ignored) and an older or equal timestamp is marked for
-                    // removal, so the newest entry wins.
+                    // nCount is the index into SecurityApps. Of two entries with the same name
+                    // (trailing spaces ignored), the older one is marked for removal (the earlier
+                    // one when the timestamps are equal), so the newest entry wins.
                     foreach (SecurityApp existedApp in SecurityApps)
                     {
                         SecurityApp newApp = sApp;
@@ -483,6 +484,11 @@ namespace ICTDiagTool
                                 {
                                     dupIndexList.Add(nCount);
                                 }
+                            }
+                            else if (!dupIndexList.Contains(SecurityApps.Count))
+                            {
+                                // The new entry is older; it is added below at this index.
+                                dupIndexList.Add(SecurityApps.Count);
                             }
                         }
 
@@ -627,16 +633,18 @@ namespace ICTDiagTool
 
             ManagementScope scope = new ManagementScope(@"\\" + IPAddress + @"\root\default", connOptions);
             scope.Options.EnablePrivileges = true;
-            scope.Connect();
-
-            ManagementClass registry = new ManagementClass("stdRegProv");
-            registry.Scope = scope;
-            ManagementBaseObject inParams = registry.GetMethodParameters("GetDWORDValue");
-            inParams.SetPropertyValue("sSubkeyName", MonthReg);
-            inParams.SetPropertyValue("sValueName", rGetValueName);
 
             try
             {
+                // An unreachable host or rejected credentials fail here.
+                scope.Connect();
+
+                ManagementClass registry = new ManagementClass("stdRegProv");
+                registry.Scope = scope;
+                ManagementBaseObject inParams = registry.GetMethodParameters("GetDWORDValue");
+                inParams.SetPropertyValue("sSubkeyName", MonthReg);
+                inParams.SetPropertyValue("sValueName", rGetValueName);
+
                 // GetDWORDValue is invoked twice, once to check the result and once to read it.
                 if (registry.InvokeMethod("GetDWORDValue", inParams, null).Properties["uValue"].Value != null)
                 {

@@ -186,7 +186,7 @@ namespace ICTDiagTool
             }
 
             // Tool_Info does not have one of the data
-            if (Tool_Info.Version != "")
+            if (!string.IsNullOrEmpty(Tool_Info.Version))
             {
                 Version curVer = new Version(System.Diagnostics.FileVersionInfo.GetVersionInfo(Application.ExecutablePath).FileVersion);
 
@@ -229,7 +229,7 @@ namespace ICTDiagTool
         /// </summary>
         async Task<bool> GetHttpContent(string url)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             try
             {

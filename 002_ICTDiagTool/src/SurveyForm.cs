@@ -394,10 +394,8 @@ namespace ICTDiagTool
 
             json = await webView2_survey.CoreWebView2.ExecuteScriptAsync(SynchronyScript);
             // ExecuteScriptAsync returns the script result JSON-encoded, so a returned string
-            // arrives quoted and escaped. Stripping the outer quotes and unescaping \" turns it
-            // back into the array text. Other escapes, such as \\ or \n, are left in place.
-            json = json.Trim('\"');
-            json = json.Replace(@"\""", "\"");
+            // arrives quoted and escaped; reading it as a JSON string gives back the array text.
+            json = JsonSerializer.Deserialize<string>(json);
 
             answerJs = JsonSerializer.Deserialize<List<SurveyAnswerJS>>(json);
             foreach (var item in answerJs)

@@ -49,27 +49,28 @@ namespace ICTDiagTool
 
 
         /// <summary>
-        /// Because this is async void, it runs on after the constructor returns. If the terms file
-        /// cannot be found, it shows an error and closes the form with Cancel.
+        /// Because this is async void, it runs on after the constructor returns. If the browser
+        /// cannot start or the terms file cannot be found, it shows an error and closes the form
+        /// with Cancel.
         /// </summary>
         async void InitializeWebView2Async()
         {
-            //　AND-186修正対応。　アプリケーションユーザー名が日本語だと動かない対応
-            var userDataFolder2 = System.Environment.ExpandEnvironmentVariables(@"%windir%\temp\webview2cache");
-
-            // CoreWe2Environment 生成.
-            var env = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync( userDataFolder:userDataFolder2, options: new Microsoft.Web.WebView2.Core.CoreWebView2EnvironmentOptions());
-
-            // CoreWebViewを生成し WebVirw2 にセットし、環境を設定する。
-            await webView2_Terms.EnsureCoreWebView2Async(env);
-            // コンテキストメニューを抑制する
-            webView2_Terms.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
-            // ブラウザ用ショートカットを抑制する
-            webView2_Terms.CoreWebView2.Settings.AreBrowserAcceleratorKeysEnabled = false;
-            webView2_Terms.CoreWebView2.Settings.IsStatusBarEnabled = false;
-
             try
             {
+                //　AND-186修正対応。　アプリケーションユーザー名が日本語だと動かない対応
+                var userDataFolder2 = System.Environment.ExpandEnvironmentVariables(@"%windir%\temp\webview2cache");
+
+                // CoreWe2Environment 生成.
+                var env = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync( userDataFolder:userDataFolder2, options: new Microsoft.Web.WebView2.Core.CoreWebView2EnvironmentOptions());
+
+                // CoreWebViewを生成し WebVirw2 にセットし、環境を設定する。
+                await webView2_Terms.EnsureCoreWebView2Async(env);
+                // コンテキストメニューを抑制する
+                webView2_Terms.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
+                // ブラウザ用ショートカットを抑制する
+                webView2_Terms.CoreWebView2.Settings.AreBrowserAcceleratorKeysEnabled = false;
+                webView2_Terms.CoreWebView2.Settings.IsStatusBarEnabled = false;
+
                 // With "-outsideresource", ToS.html must already exist under Resource. Otherwise
                 // it is first extracted from the embedded resource.
                 int pos = Array.IndexOf(Environment.GetCommandLineArgs(), "-outsideresource");// コマンドライン引数から文字列を取得
@@ -93,6 +94,7 @@ namespace ICTDiagTool
                 System.Windows.Forms.MessageBox.Show("利用規約ファイルが読み込みできませんでした。\n" + "アプリケーションを終了します。", "エラー", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                 this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
                 Close();
+                return;
             }
 
             webView2_Terms.CoreWebView2.WebMessageReceived += webView2_Terms_WebMessageReceived; ;
@@ -131,13 +133,12 @@ namespace ICTDiagTool
             }
         }
         /// <summary>
-        /// This runs on every close, so a file supplied through "-outsideresource" is deleted as
-        /// well.
+        /// A file supplied through "-outsideresource" was not unpacked here, so it is kept.
         /// </summary>
         private void ToSForm_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
             // 展開した規約ファイルを削除する
-            if (System.IO.File.Exists(TosPath) == true)
+            if (System.IO.File.Exists(TosPath) == true && Array.IndexOf(Environment.GetCommandLineArgs(), "-outsideresource") == -1)
             {
                 System.IO.File.Delete(TosPath);
             }

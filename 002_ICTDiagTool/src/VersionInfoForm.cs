@@ -40,7 +40,7 @@ namespace ICTDiagTool
         private void linkLabel_ToS_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // The same terms page is shown modally; its dialog result is not used here.
-            ToSForm tos = new ToSForm();
+            using ToSForm tos = new ToSForm();
 
             tos.SetViewOnly(true);
             tos.ShowDialog();

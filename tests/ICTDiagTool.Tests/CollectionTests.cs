@@ -29,12 +29,64 @@ public class CollectionTests
         Assert.Equal("KXG60ZNV256G TOSHIBA", Assert.Single(data.PcInfo.diskinfo).FriendlyName);
         Assert.Equal(2, data.PcInfo.prinerinfo.Count);
         Assert.Equal(84UL, data.PcInfo.batteryinfo.FullChargecapacityRatio);
-        var adapter = Assert.Single(data.NetAdapter.adapters);
+        Assert.Equal(2, data.NetAdapter.adapters.Count);
+        var adapter = data.NetAdapter.adapters[0];
         Assert.Equal(("192.168.10.23", "OFFICE-WLAN", 88, -52, 866700000UL, 12u), (adapter.Ipv4, adapter.Ssid, adapter.signal, adapter.rssi, adapter.SPeed, adapter.Interfaceindex));
+        // The VPN adapter has no MAC, IPv6, DHCP server or DNS list of its own.
+        var vpn = data.NetAdapter.adapters[1];
+        Assert.Equal(("10.8.0.6", "", "", "", null, 0UL, ""), (vpn.Ipv4, vpn.Ipv6, vpn.Macaddress, vpn.DHCPserver, vpn.DNSserver, vpn.SPeed, vpn.Ssid));
         Assert.Equal(new[] { "YAMAHA CORPORATION", "BUFFALO.INC", "Guilin glsun Science and Tech Co. LTD", "SOREDI touch systems GmbH", "" },
             data.NetworkArp.networkDevices.Select(d => d.Vendername));
-        Assert.Equal(new[] { "2026/11/13", "2026/12/11" }, data.SecurityInfo.hotFixs.Select(h => h.installedOn));
+        Assert.Equal(new[] { "2026/11/13", "2026/12/11", "" }, data.SecurityInfo.hotFixs.Select(h => h.installedOn));
         Assert.Equal(42, data.SecurityInfo.passPolicy.maximumPasswordAge);
+    }
+
+    [Fact]
+    public void CollectionGoesOnWhenHostCommandsCannotStart()
+    {
+        string log = Path.Combine(AppContext.BaseDirectory, "Log");
+        Directory.CreateDirectory(log);
+        // A battery report left from an earlier run.
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "hostdata", "battery.xml"), Path.Combine(log, "BatteryInfo.xml"), true);
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", "/nonexistent");
+        try
+        {
+            var adapters = new NetworkAdapterInfo();
+            Assert.False(adapters.GetInfo("", "", ""));
+            Assert.Equal(("192.168.10.23", ""), (adapters.adapters[0].Ipv4, adapters.adapters[0].Ssid));
+
+            var pc = new PCInfo();
+            pc.GetInfo("", "", "");
+            Assert.Equal("OFFICE-PC01", pc.ComputerName);
+            Assert.Equal(0UL, pc.batteryinfo.FullChargecapacityRatio);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+
+    [Fact]
+    public void CommandOutputOfAnySizeIsReadAndWaitEndsAtTimeout()
+    {
+        var process = new CallProcess();
+
+        // More output than a pipe holds: on stdout with no time limit, and on stderr before stdout.
+        Assert.True(Commands.EndInTime(() => process.ExecCmd("/bin/sh", "-c \"head -c 200000 /dev/zero\"", -1)));
+        Assert.Equal(200000, process.StandardOutput.Length);
+        Assert.True(Commands.EndInTime(() => process.ExecCmd("/bin/sh", "-c \"head -c 200000 /dev/zero >&2; echo done\"", 30)));
+        Assert.Equal(("done", 200000), (process.StandardOutput.Trim(), process.StandardError.Length));
+
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        Assert.Equal(-1, process.ExecCmd("sleep", "20", 1));
+        Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void UnreachableRemoteHostGivesFailure()
+    {
+        Assert.False(new SecurityInfo().GetInfo("office-pc02", "admin", "password"));
     }
 
     [Fact]

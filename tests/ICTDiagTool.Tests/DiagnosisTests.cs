@@ -109,6 +109,9 @@ public class DiagnosisTests
         Assert.Equal("A", Rule(1, "==", "未記載", DiagnosisProc.ValueType.type_date, ""));
         Assert.Equal("A", Rule(1, ">=", "-3", DiagnosisProc.ValueType.type_date, past));
         Assert.Equal("", Rule(1, ">=", "-1", DiagnosisProc.ValueType.type_date, past));
+        // A year and month on either side is compared by month.
+        Assert.Equal("A", Rule(1, "==", "2026-03-15", DiagnosisProc.ValueType.type_date, "2026-03"));
+        Assert.Equal("A", Rule(1, "<", "2026-02", DiagnosisProc.ValueType.type_date, "2026-01-31"));
     }
 
     [Fact]

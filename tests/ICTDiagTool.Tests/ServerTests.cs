@@ -64,13 +64,43 @@ public class ServerTests(ServerFixture server)
         Assert.True(ResourceUtils.CopyResourceFile("", "ICTDiagTool.Properties.Resources.InitialScreen.html", ""));
         string page = Path.Combine(AppContext.BaseDirectory, "Resource", "InitialScreen.html");
 
-        Assert.True((bool)typeof(InitialScreenForm).GetMethod("CreateHtml", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(initialScreen, [page]));
+        var createHtml = typeof(InitialScreenForm).GetMethod("CreateHtml", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var createInfoList = typeof(InitialScreenForm).GetMethod("CreateInfoListHtml", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.True(ResourceUtils.CopyResourceFile("", "ICTDiagTool.Properties.Resources.Information.html", ""));
+        string infoList = Path.Combine(AppContext.BaseDirectory, "Resource", "Information.html");
+
+        // With -outsideresource the pages are not unpacked again: the next start makes them from the pages written before.
+        for (int start = 0; start < 2; start++)
+        {
+            Assert.True((bool)createHtml.Invoke(initialScreen, [page]));
+            Assert.True((bool)createInfoList.Invoke(initialScreen, [infoList]));
+        }
 
         var document = new HtmlParser().ParseDocument(File.ReadAllText(page));
         Assert.Equal(["LAN環境", "セキュリティ"], document.QuerySelectorAll("#CategoryList p").Select(p => p.TextContent));
         Assert.Equal(["N0003", "N0002"], document.QuerySelectorAll("#Information li").Select(li => li.Id));
         Assert.Equal("2026年12月10日", document.QuerySelector("#N0003 .common-news-list-item-date").TextContent);
         Assert.Equal("年末年始のサポート窓口について", document.QuerySelector("#N0003 .common-news-list-item-title").TextContent);
+        Assert.Equal(["N0003", "N0002"], new HtmlParser().ParseDocument(File.ReadAllText(infoList)).QuerySelectorAll("#Information li").Select(li => li.Id));
+    }
+
+    [Fact]
+    public void ClosingFaqViewerKeepsFaqPage()
+    {
+        using var host = new Form();
+        using var viewer = new HtmlViewer { InquiryURL = "FAQ.html" };
+
+        Ui.ShowDialog(host, async () =>
+        {
+            // The inquiry link of a viewer whose address is not a web page opens the FAQ in a viewer of its own.
+            typeof(HtmlViewer).GetMethod("linkLabel_Clicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(viewer, [null, null]);
+            HtmlViewer faq = Application.OpenForms.OfType<HtmlViewer>().Single();
+            await Ui.RunWhenLoaded(Ui.Private<WebView2>(faq, "webView2_Contents"), "FAQ.html", "1");
+            faq.Close();
+            host.Close();
+        });
+
+        Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "Resource", "FAQ.html")));
     }
 
     [Theory]

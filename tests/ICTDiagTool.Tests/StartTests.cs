@@ -29,6 +29,25 @@ public class StartTests
         Assert.True(File.Exists(Path.Combine(resource, "styles", "geolocation.css")));
         Assert.True(File.Exists(Path.Combine(resource, "scripts", "06-errormsg.js")));
         Assert.Empty(Directory.GetFiles(resource, "*.html"));
+
+        // Only the extension is restored from the name, not a folder that begins like one.
+        Assert.True(ResourceUtils.CopyResourceFile("", "ICTDiagTool.Properties.Resources.scripts.06-errormsg.js", resource + @"\jsdata"));
+        Assert.True(File.Exists(Path.Combine(resource, "jsdata", "scripts", "06-errormsg.js")));
+    }
+
+    [Fact]
+    public void LogKeepsMessagesAtOrAboveItsLevel()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "ictdiag-log-" + Guid.NewGuid().ToString("N"));
+        var logger = new Logger(Logger.LogLevel.Error, folder, "test.log");
+
+        logger.WriteLog("stopped", Logger.LogLevel.Fatal);
+        logger.WriteLog("collecting", Logger.LogLevel.Info);
+
+        string text = File.ReadAllText(Path.Combine(folder, "test.log"));
+        Assert.Contains("[Fatal] : stopped", text);
+        Assert.DoesNotContain("collecting", text);
+        Directory.Delete(folder, true);
     }
 
     [Fact]

@@ -57,11 +57,18 @@ public class SurveyTests
                 state = await webView.CoreWebView2.ExecuteScriptAsync(
                     "document.getElementById('Survey-102').getAttribute('data-skip') + ' ' + document.getElementById('Survey-103').getAttribute('data-current')");
             }
+            // A text answer with a backslash and a line break.
+            await webView.CoreWebView2.ExecuteScriptAsync("var item = document.getElementById('Survey-203'); item.querySelector('textarea').value = 'C:\\\\temp\\nline2'; record(item);");
+            for (int i = 0; i < 100 && Ui.Private<List<SurveyForm.SurveyAnswerJS>>(survey, "answerJs").Count < 2; i++)
+            {
+                await Task.Delay(100);
+            }
             host.Close();
         });
 
         Assert.Equal("\"true true\"", state);
-        var answer = Assert.Single(Ui.Private<List<SurveyForm.SurveyAnswerJS>>(survey, "answerJs"));
-        Assert.Equal(("101", "0", "有線LAN"), (answer.questionId, answer.value, Assert.Single(answer.answerText)));
+        var answers = Ui.Private<List<SurveyForm.SurveyAnswerJS>>(survey, "answerJs");
+        Assert.Equal(("101", "0", "有線LAN"), (answers[0].questionId, answers[0].value, Assert.Single(answers[0].answerText)));
+        Assert.Equal(("203", "C:\\temp\nline2"), (answers[1].questionId, Assert.Single(answers[1].answerText)));
     }
 }
