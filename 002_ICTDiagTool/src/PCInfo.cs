@@ -695,7 +695,8 @@ namespace ICTDiagTool
             }
             process = null;
 
-            // powercfg failed or timed out: no report of this run to read (a file there is older)
+            // If powercfg failed or timed out, a report file there is from an earlier run and is not
+            // read.
             if (ret == false)
             {
                 return ret;

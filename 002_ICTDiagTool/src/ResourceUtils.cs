@@ -532,7 +532,8 @@ namespace ICTDiagTool
         /// </summary>
         public void DeleteHtml()
         {
-            string[] resourceFileNames = Assembly.GetExecutingAssembly().GetManifestResourceNames();
+            // With -outsideresource the pages in SavePath are the user's own and stay.
+            string[] resourceFileNames = Array.IndexOf(Environment.GetCommandLineArgs(), "-outsideresource") == -1 ? Assembly.GetExecutingAssembly().GetManifestResourceNames() : [];
             string resourceName = "ICTDiagTool.Properties.Resources.";
             string fileName = "";
             int pos = -1;
