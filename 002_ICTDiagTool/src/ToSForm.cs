@@ -55,6 +55,8 @@ namespace ICTDiagTool
         /// </summary>
         async void InitializeWebView2Async()
         {
+            // Goes on once the form is shown, so that a failure below can close it.
+            await Task.Yield();
             try
             {
                 //　AND-186修正対応。　アプリケーションユーザー名が日本語だと動かない対応
