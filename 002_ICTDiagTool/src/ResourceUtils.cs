@@ -120,9 +120,10 @@ namespace ICTDiagTool
                 pos = resourceName.Length;
                 fileName = resourcePath[pos..];
                 // Every dot after the prefix becomes a folder separator, so "css.site.css" maps to
-                // css\site\css; the extension is restored below by turning the last separator back
-                // into a dot.
+                // css\site\css; the extension is restored by turning the last separator back into a
+                // dot.
                 filePath = targetFolder + @"\" + fileName.Replace('.', '\\');
+                filePath = filePath.Remove(filePath.LastIndexOf('\\'), 1).Insert(filePath.LastIndexOf('\\'), ".");
 
                 // Text assets are re-encoded as UTF-8 with a trailing newline added by WriteLine;
                 // image assets are copied byte for byte in the branch below. Any other extension
@@ -132,7 +133,6 @@ namespace ICTDiagTool
                  || (fileName.EndsWith(".html"))
                  || (fileName.EndsWith(".csv")))
                 {
-                    filePath = filePath.Remove(filePath.LastIndexOf('\\'), 1).Insert(filePath.LastIndexOf('\\'), ".");
                     // The mapped path has nested folders that may not exist yet, so they are
                     // created before the file is opened.
                     Directory.CreateDirectory(Path.GetDirectoryName(filePath));
@@ -153,7 +153,6 @@ namespace ICTDiagTool
                       || (fileName.EndsWith(".png")))
                 {
 
-                    filePath = filePath.Remove(filePath.LastIndexOf('\\'), 1).Insert(filePath.LastIndexOf('\\'), ".");
                     Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                     resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourcePath);
                     BinaryReader br = new(resourceStream);
