@@ -27,16 +27,16 @@ public class CustomUrlSchemeProc
     /// カスタムURLスキームの引数からJSONファイルのURLを作成して、
     /// サーバーからJSONファイルをダウンロードする。
     /// </summary>
-    /// <param name="CostumUrlArg"></param>
+    /// <param name="CustomUrlArg"></param>
     /// <returns></returns>
-    public bool RecvDataFromServer(string CostumUrlArg)
+    public bool RecvDataFromServer(string CustomUrlArg)
     {
         bool ret = false;
         string arg = "";
         string jsonurl = "";
         int StartIndex = -1;
         AppSettings appsetting = new AppSettings();
-        logger.WriteLog("カスタムURLスキーム引数 = " + CostumUrlArg, Logger.LogLevel.Info);
+        logger.WriteLog("カスタムURLスキーム引数 = " + CustomUrlArg, Logger.LogLevel.Info);
         // The base URL comes from the embedded settings; rnd plus ".json" is appended to it, e.g.
         // base + "abc" gives base + "abc.json".
         if(appsetting.Load(""))
@@ -49,11 +49,11 @@ public class CustomUrlSchemeProc
             return false;
         }
         /* ict-shindan:// */
-        if (CostumUrlArg.StartsWith("ict-shindan://"))
+        if (CustomUrlArg.StartsWith("ict-shindan://"))
         {
             // The URL is decoded before trimming, so encoded slashes or spaces around the value
             // are removed too.
-            arg = HttpUtility.UrlDecode(CostumUrlArg);
+            arg = HttpUtility.UrlDecode(CustomUrlArg);
             arg = arg.Trim('/');
             arg = arg.Trim();
             StartIndex = arg.IndexOf("rnd=");
@@ -122,16 +122,16 @@ public class CustomUrlSchemeProc
                 var item = logdata.Data.DiagnosisResult.results[index];
                 logdata.Data.DiagnosisResult.results.Remove(item);
             }
-            var x = new DiagnosisResult.DiagnosisData();
-            x.id = 205;
-            x.evaluation = diagnosisProc.Diagnose(205);
+            var leakResult = new DiagnosisResult.DiagnosisData();
+            leakResult.id = 205;
+            leakResult.evaluation = diagnosisProc.Diagnose(205);
             // "@" from Diagnose is stored as "-".
-            if (x.evaluation == "@")
+            if (leakResult.evaluation == "@")
             {
-                x.evaluation = "-";
+                leakResult.evaluation = "-";
             }
-            x.appendix = "";
-            logdata.Data.DiagnosisResult.results.Add(x);
+            leakResult.appendix = "";
+            logdata.Data.DiagnosisResult.results.Add(leakResult);
         }
         /* JSONファイルの保存 */
         if (!logdata.Save(""))

@@ -136,13 +136,12 @@ namespace ICTDiagTool
                 // Reset for each condition so a missing data ID in an earlier condition does not
                 // affect a later one.
                 b_Find = true;
-                var _vl = pair.Value;
                 //診断ブロックが複数ある場合にはブロック間の論理演算処理を行う
-                foreach (var var_condition in _vl.diagProcBlocks)
+                foreach (var diagProcBlock in pair.Value.diagProcBlocks)
                 {
 
                     //診断処理を行う
-                    foreach (var _dp in var_condition.diagProcs)
+                    foreach (var diagProc in diagProcBlock.diagProcs)
                     {
 
                         try
@@ -151,12 +150,12 @@ namespace ICTDiagTool
 
                             //診断対象となるデータがあるかチェックして診断対象データを取得する。（入力の前提条件がなければ実行しない）
                             //ない場合には次の診断を行う
-                            if (diagDataRef.DiagRefData.ContainsKey(_dp.ID))
+                            if (diagDataRef.DiagRefData.ContainsKey(diagProc.ID))
                             {
                                 // Clearing "X" marks that at least one data ID was present; if no
                                 // condition then matches, the method returns "" rather than "X".
                                 evaluation = "";
-                                proc_val = diagDataRef.DiagRefData[_dp.ID];
+                                proc_val = diagDataRef.DiagRefData[diagProc.ID];
                             }
                             else
                             {
@@ -167,17 +166,17 @@ namespace ICTDiagTool
                             //比較対象値と判定値を比較する
 
                             //診断対象データが0件か判定値が0件であるなら
-                            if (proc_val.Count == 0 || _dp.CompValue.Count == 0)
+                            if (proc_val.Count == 0 || diagProc.CompValue.Count == 0)
                             {
                                 bResult = false;
 
                                 //単なる要素数の比較であるなら
                             }
-                            else if (_dp.Type == ValueType.type_element_count)
+                            else if (diagProc.Type == ValueType.type_element_count)
                             {
                                 // Count comparison uses only the first comparison value; any
                                 // further values in CompValue are ignored for this type.
-                                bResult = CompareValue(proc_val.Count, _dp.CompValue[0], _dp.CompOperator, _dp.Type);
+                                bResult = CompareValue(proc_val.Count, diagProc.CompValue[0], diagProc.CompOperator, diagProc.Type);
                             }
                             else
                             {
@@ -188,13 +187,13 @@ namespace ICTDiagTool
                                 foreach (object var_target in proc_val)
                                 {
                                     //判定条件を１項目づつ取得して
-                                    foreach (object var_value in _dp.CompValue)
+                                    foreach (object var_value in diagProc.CompValue)
                                     {
                                         //判定項目と判定条件を比較する
-                                        bResult = CompareValue(var_target, var_value, _dp.CompOperator, _dp.Type);
+                                        bResult = CompareValue(var_target, var_value, diagProc.CompOperator, diagProc.Type);
 
                                         //診断項目間論理演算がANDでfalseであるならまたはORでtrueであるなら
-                                        if ((_dp.boolOperator == "and" && !bResult) || (_dp.boolOperator == "or" && bResult != false))
+                                        if ((diagProc.boolOperator == "and" && !bResult) || (diagProc.boolOperator == "or" && bResult != false))
                                         {
                                             //診断対象ループを抜けて
                                             break;
@@ -202,7 +201,7 @@ namespace ICTDiagTool
                                     }
 
                                     //診断項目間論理演算がANDでfalseであるならまたはORでtrueであるなら
-                                    if ((_dp.boolOperator == "and" && !bResult) || (_dp.boolOperator == "or" && bResult != false))
+                                    if ((diagProc.boolOperator == "and" && !bResult) || (diagProc.boolOperator == "or" && bResult != false))
                                     {
                                         //診断対象ループを抜けて
                                         break;
@@ -211,11 +210,11 @@ namespace ICTDiagTool
                             }
 
                             //診断ブロック間論理演算がANDでfalseならループを抜けて
-                            if (var_condition.boolOperator == "and" && !bResult)
+                            if (diagProcBlock.boolOperator == "and" && !bResult)
                             {
                                 break;
                                 //ブロック間論理演算がORでtrueならループを抜けて
-                            }else if (var_condition.boolOperator == "or")
+                            }else if (diagProcBlock.boolOperator == "or")
                             {
 
                                 //診断結果が見つかったのでループから抜ける
@@ -958,7 +957,7 @@ namespace ICTDiagTool
         string CheckIsExpired(DateTime Today, string Date)
         {
             string strResult = "未記載";
-            bool b = false;
+            bool notExpired = false;
 
 
             //判定する日付文字列がなければそのままのこと
@@ -967,7 +966,7 @@ namespace ICTDiagTool
                 return strResult;
             }else if(Date == "なし")
             {
-                b = true;
+                notExpired = true;
                 //それ以外は、日付に達しているかを調べて判定する
             }
             else
@@ -978,11 +977,11 @@ namespace ICTDiagTool
                 TimeSpan tsp = date.Subtract(Today);
                 if (tsp.TotalSeconds > 0)
                 {
-                    b = true;
+                    notExpired = true;
                 }
             }
 
-            if(b)
+            if(notExpired)
             {
                 strResult = "未満了";
             }else

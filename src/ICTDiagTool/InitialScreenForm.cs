@@ -25,8 +25,8 @@ namespace ICTDiagTool
         private Logger logger;
         private DisplayMessageForm displayMessageForm { get; set; }
         private ServiceInfo serviceInfo { get; set; }
-        private bool ShowInportantFlag {  get; set; }
-        private bool SaveGelocationSetFlag { get; set; }
+        private bool ShowImportantFlag {  get; set; }
+        private bool SaveGeolocationSetFlag { get; set; }
 #pragma warning disable CS0108 // メンバーが継承されたメンバーを非表示にします。キーワード new がありません
         [DefaultValue(0)]
         public uint SafeMode { get; set; }
@@ -39,8 +39,8 @@ namespace ICTDiagTool
             SafeMode = 0;
             displayMessageForm = new DisplayMessageForm();
             serviceInfo = new ServiceInfo();
-            ShowInportantFlag = true;
-            SaveGelocationSetFlag = true;
+            ShowImportantFlag = true;
+            SaveGeolocationSetFlag = true;
             InitializeComponent();
         }
 
@@ -227,7 +227,7 @@ namespace ICTDiagTool
         // インターネット接続・サーバー・ツールバージョンのチェック
         public bool VersionCheck()
         {
-            uint checkverselt = 0;
+            uint versionCheckResult = 0;
             bool resvalue = false;
             uint flags = 0;
             string resultfilepath = "";
@@ -278,12 +278,12 @@ namespace ICTDiagTool
             }
 
             // 実施ツールのバージョンチェック
-            checkverselt = serviceInfo.CheckVersionInfo();
-            if (checkverselt == 0)
+            versionCheckResult = serviceInfo.CheckVersionInfo();
+            if (versionCheckResult == 0)
             {
                 return true;
             }
-            else if (checkverselt == 1)
+            else if (versionCheckResult == 1)
             {
                 resultfilepath = AppContext.BaseDirectory.TrimEnd('\\') + "\\Resource\\Error_Version.html";
                 displayMessageForm.ShowMessage(resultfilepath);
@@ -307,14 +307,14 @@ namespace ICTDiagTool
                 }
                 return false;
             }
-            else if (checkverselt == 2)
+            else if (versionCheckResult == 2)
             {
                 resultfilepath = AppContext.BaseDirectory.TrimEnd('\\') + "\\Resource\\Error_Service.html";
                 displayMessageForm.ShowMessage(resultfilepath);
                 displayMessageForm.ShowDialog();
                 return false;
             }
-            else if (checkverselt == 3)
+            else if (versionCheckResult == 3)
             {
                 resultfilepath = AppContext.BaseDirectory.TrimEnd('\\') + "\\Resource\\Error_Service.html";
                 displayMessageForm.ShowMessage(resultfilepath);
@@ -327,15 +327,15 @@ namespace ICTDiagTool
         //重要なお知らせ表示
         public async void ShowImportantInfo()
         {
-            if (ShowInportantFlag)
+            if (ShowImportantFlag)
             {
                 foreach (ServiceInfo.Notices val in serviceInfo.Notice_List)
                 {
                     if (val.Importance == "重要")
                     {
-                        string funcfoo = $"showInfo({JsonSerializer.Serialize(val.Id)});";
-                        await webView2_InitialScreen.CoreWebView2.ExecuteScriptAsync(funcfoo);
-                        ShowInportantFlag = false;
+                        string script = $"showInfo({JsonSerializer.Serialize(val.Id)});";
+                        await webView2_InitialScreen.CoreWebView2.ExecuteScriptAsync(script);
+                        ShowImportantFlag = false;
                     }
                 }
             }
@@ -344,8 +344,8 @@ namespace ICTDiagTool
         //CSSクラス生成
         public async void CssClassSet(string id, string classname, bool Enable)
         {
-            string funcfoo = $"EnableCssClass('{id}','{classname}',{Enable.ToString().ToLower()});";
-            await webView2_InitialScreen.CoreWebView2.ExecuteScriptAsync(funcfoo);
+            string script = $"EnableCssClass('{id}','{classname}',{Enable.ToString().ToLower()});";
+            await webView2_InitialScreen.CoreWebView2.ExecuteScriptAsync(script);
         }
 
 
@@ -393,12 +393,10 @@ namespace ICTDiagTool
 
             foreach(var val in survey.Category.Values)
             {
-                IElement div_element = document.CreateElement("p");
-                // setting class as class_name
-                div_element.SetAttribute("class", "tools-start-contents-list-item-note-text");
-                div_element.InnerHtml = val.Name;
-                // adding div_element to div_root
-                node.AppendChild(div_element);
+                IElement p_element = document.CreateElement("p");
+                p_element.SetAttribute("class", "tools-start-contents-list-item-note-text");
+                p_element.InnerHtml = val.Name;
+                node.AppendChild(p_element);
             }
 
             //お知らせ一覧
@@ -598,7 +596,7 @@ namespace ICTDiagTool
             filePath = logdir + "\\" + logname;
 
             result = OSSettings.CheckGeolocationService();
-            if(SaveGelocationSetFlag == true)
+            if(SaveGeolocationSetFlag == true)
             {
                 if (File.Exists(filePath))
                 {
@@ -610,7 +608,7 @@ namespace ICTDiagTool
                     log.WriteLog("「位置情報サービス」オフ", Logger.LogLevel.Info);
                 }
             }
-            SaveGelocationSetFlag = false;
+            SaveGeolocationSetFlag = false;
             return result;
         }
 

@@ -47,7 +47,7 @@ namespace ICTDiagTool
         [DefaultValue(null)]
         public AppSettings appSettings { get; set; }
         [DefaultValue(true)]
-        public bool DelCutromUrlScheme { get; set; }   //Custom URL schemeを削除するかどうか
+        public bool DelCustomUrlScheme { get; set; }   //Custom URL schemeを削除するかどうか
         [DefaultValue("")]
         public string SpeedCheckURL { get; set; }      //スピードテスト用のURL
         [DefaultValue("")]
@@ -82,7 +82,7 @@ namespace ICTDiagTool
         /// Used with Invoke so message boxes run on the UI thread when these methods are called
         /// from another thread.
         /// </summary>
-        private delegate DialogResult MessageDelegete(string Msg, string Title, MessageBoxButtons buttons, MessageBoxIcon icon);  //プロセス間送信用デリゲート
+        private delegate DialogResult MessageDelegate(string Msg, string Title, MessageBoxButtons buttons, MessageBoxIcon icon);  //プロセス間送信用デリゲート
 
         private bool DiagDataLoaded = false;
         private InitialScreenForm? initialScreenForm = null;
@@ -123,7 +123,7 @@ namespace ICTDiagTool
             // designer and serialization, not runtime values.
             SpeedCheckURL = "";
             DataSendURL = "";
-            DelCutromUrlScheme = true;
+            DelCustomUrlScheme = true;
             // Calling Handle here forces the window handle to be created inside the constructor,
             // so the system menu exists before the form is shown.
             InitSystemMenu();
@@ -229,7 +229,7 @@ namespace ICTDiagTool
             //診断定義情報を読み込む
             if (diag.Load(DiagnosisPath) == false)
             {
-                Invoke(new MessageDelegete(ShowMessageBox), "診断処理を行うためのデータが読み込みできませんでした。\n"
+                Invoke(new MessageDelegate(ShowMessageBox), "診断処理を行うためのデータが読み込みできませんでした。\n"
                             + "アプリケーションを終了します。",
                             "エラー",
                             MessageBoxButtons.OK,
@@ -254,7 +254,7 @@ namespace ICTDiagTool
             if (surveyForm.transferData.Save("") == false)
             {
                 logger.WriteLog("エラーのため診断結果を保存することができませんでした。", Logger.LogLevel.Warn);
-                Invoke(new MessageDelegete(ShowMessageBox), "エラーのため診断結果を保存することができませんでした。\n"
+                Invoke(new MessageDelegate(ShowMessageBox), "エラーのため診断結果を保存することができませんでした。\n"
                             + "診断結果画面は表示されますが、マイページから結果を参照できません。",
                             "エラー",
                             MessageBoxButtons.OK,
@@ -289,7 +289,7 @@ namespace ICTDiagTool
                 html.SavePath = AppContext.BaseDirectory.TrimEnd('\\') + @"\Resource";
                 if (html.CreateHtml(surveyForm.transferData, initialScreenForm.SafeMode) == false)
                 {
-                    Invoke(new MessageDelegete(ShowMessageBox), "診断結果を生成できませんでした。\n"
+                    Invoke(new MessageDelegate(ShowMessageBox), "診断結果を生成できませんでした。\n"
                             + "アプリケーションを終了します。",
                             "エラー",
                             MessageBoxButtons.OK,
@@ -310,7 +310,7 @@ namespace ICTDiagTool
                 // any other result leaves it to be removed in FormClosing.
                 if (resultForm.ShowDialog(this) == DialogResult.OK)
                 {
-                    DelCutromUrlScheme = false;
+                    DelCustomUrlScheme = false;
                 }
                 // Deleted after the modal viewer closes, because the viewer reads the generated
                 // file while it is open.
@@ -318,7 +318,7 @@ namespace ICTDiagTool
             }
             catch (Exception)
             {
-                Invoke(new MessageDelegete(ShowMessageBox), "エラーが発生したため診断結果を表示できませんでした。",
+                Invoke(new MessageDelegate(ShowMessageBox), "エラーが発生したため診断結果を表示できませんでした。",
                             "エラー",
                             MessageBoxButtons.OK,
                             MessageBoxIcon.Warning);
@@ -498,7 +498,7 @@ namespace ICTDiagTool
                 }
             }
             // Runs on every close that is not cancelled, including Abort closes.
-            if (DelCutromUrlScheme == true)
+            if (DelCustomUrlScheme == true)
             {
                 //終了時にシステムにCustomURLSchemeが登録されていれば削除する
                 CustomUrlSchemeProc custom = new CustomUrlSchemeProc();

@@ -299,7 +299,7 @@ namespace ICTDiagTool
                         startInfo.FileName = $"{sys32Folder}\\netsh.exe";
                         startInfo.Arguments = "wlan show interface";
                         Process process = new Process();
-                        string stdError = "";
+                        string stdOutput = "";
                         try
                         {
                             var fileVersionInfo = FileVersionInfo.GetVersionInfo(startInfo.FileName);
@@ -320,7 +320,7 @@ namespace ICTDiagTool
                             process = Process.Start(startInfo);
                             // stdout is read to the end before waiting, so a full pipe buffer cannot
                             // stall netsh; stderr is read only after that and is not used.
-                            stdError = process.StandardOutput.ReadToEnd();
+                            stdOutput = process.StandardOutput.ReadToEnd();
                             string stdErr = process.StandardError.ReadToEnd();
                             //プロセスの終了を待つ
                             process.WaitForExit(3000);
@@ -333,11 +333,11 @@ namespace ICTDiagTool
                         {
                             process.Dispose();
                         }
-                        strArray = stdError.Split("\r\n");
+                        strArray = stdOutput.Split("\r\n");
                         // netsh prints MAC addresses with colons in lowercase, while WMI gives
                         // uppercase; lowercasing makes the Contains match work.
                         string macAddr = information.Macaddress.ToLower();   //netsh結果がすべて小文字表示のためIPConfigと同様に小文字に変換する
-                        bool f = false;
+                        bool inBlock = false;
                         for (int j = 0; j < strArray.Length; j++)
                         {
                             // Each interface block begins with a "名前" line; its position is
@@ -346,9 +346,9 @@ namespace ICTDiagTool
                             if (strArray[j].Contains("名前"))
                             {
                                 index = j;
-                                f = true;
+                                inBlock = true;
                             }
-                            if (!f) continue;
+                            if (!inBlock) continue;
                             if (macAddr.Length > 0 && strArray[j].Contains("物理アドレス") && strArray[j].Contains(macAddr) == true)
                             {
                                 // The inner scan starts from the block's name line and stops at
@@ -359,7 +359,7 @@ namespace ICTDiagTool
                                     if (strArray[k].Contains("名前"))
                                     {
                                         j = k;
-                                        f = false;
+                                        inBlock = false;
                                         break;
                                     }
                                     // The spaces around SSID keep the BSSID line from matching;
@@ -395,10 +395,10 @@ namespace ICTDiagTool
                                     if (strArray[k].Contains("シグナル"))
                                     {
                                         int start = strArray[k].IndexOf(':');
-                                        var wk = strArray[k][(start + 1)..(strArray[k].Length)];
-                                        wk = wk.Trim();
-                                        wk = wk.TrimEnd('%');
-                                        information.signal = Convert.ToInt32(wk);
+                                        var signalText = strArray[k][(start + 1)..(strArray[k].Length)];
+                                        signalText = signalText.Trim();
+                                        signalText = signalText.TrimEnd('%');
+                                        information.signal = Convert.ToInt32(signalText);
                                     }
                                     if (strArray[k].Contains("Rssi"))
                                     {

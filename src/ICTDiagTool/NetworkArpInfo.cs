@@ -394,18 +394,18 @@ namespace ICTDiagTool {
                     Process proc = new Process();
                     string stdOut;
                     string stdErr;
-                    string[] arTmp1;
+                    string[] lines;
 
                     try {
                         proc = Process.Start(psi);
                         stdOut = proc.StandardOutput.ReadToEnd();
                         stdErr = proc.StandardError.ReadToEnd();
 
-                        arTmp1 = stdOut.Split("\r\n");
+                        lines = stdOut.Split("\r\n");
                         // The computer name is read from the second line of tracert output, taken
                         // as the text before the IP minus two characters, which are assumed to be
                         // " [".
-                        strSendMAC = arTmp1[1];
+                        strSendMAC = lines[1];
                         iFind = strSendMAC.IndexOf(arpTmp.Ipaddress);
                         if (iFind > 0) {
                             arpTmp.Computername = strSendMAC.Substring(0, iFind - 2);
@@ -493,7 +493,7 @@ namespace ICTDiagTool {
                     // takes.
                     Array.Reverse(ip);
 
-                    string resutlAddress = String.Format("{0}.{1}.{2}.{3}", ip[0], ip[1], ip[2], ip[3]);
+                    string resultAddress = String.Format("{0}.{1}.{2}.{3}", ip[0], ip[1], ip[2], ip[3]);
 
                     Int32 DestAddress = BitConverter.ToInt32(ip, 0);
 
@@ -511,7 +511,7 @@ namespace ICTDiagTool {
 
                     string strMAC = BitConverter.ToString(macPair, 0, macLength);
 
-                    var tmp2 = new Tuple<string, string>(resutlAddress, strMAC);
+                    var tmp2 = new Tuple<string, string>(resultAddress, strMAC);
 
                     addressList.Add(tmp2);
                 }

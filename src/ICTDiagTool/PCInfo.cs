@@ -65,11 +65,7 @@ namespace ICTDiagTool
                 set => this.FullChargeCapacityRatio = value;
             }
 
-            /// <summary>
-            /// Despite its name this is an ordinary method, not a constructor; new BatteryInfo()
-            /// leaves the fields at their default zero anyway.
-            /// </summary>
-            public void ButteryInfo()
+            public BatteryInfo()
             {
                 this.DesignCapacity = 0;
                 this.FullChargeCapacity = 0;
@@ -793,22 +789,22 @@ namespace ICTDiagTool
 
             foreach (JToken diskItem in datalist)
             {
-                var account = (JObject)diskItem;
+                var diskObject = (JObject)diskItem;
 
-                DiskInfo daskinfo = new DiskInfo();
+                DiskInfo disk = new DiskInfo();
 
-                daskinfo.DeviceId = System.UInt32.Parse(account["DeviceId"].ToString());
+                disk.DeviceId = System.UInt32.Parse(diskObject["DeviceId"].ToString());
 
                 // UInt32.MaxValue acts as a wildcard that keeps every physical disk; any other
                 // value keeps only the disk with that number.
-                if (DiskNumber == UInt32.MaxValue || daskinfo.DeviceId == DiskNumber)
+                if (DiskNumber == UInt32.MaxValue || disk.DeviceId == DiskNumber)
                 {
                     // 情報の格納
-                    daskinfo.FriendlyName = account["FriendlyName"].ToString();
-                    daskinfo.MediaType = account["MediaType"].ToString();
-                    daskinfo.HealthStatus = account["HealthStatus"].ToString();
+                    disk.FriendlyName = diskObject["FriendlyName"].ToString();
+                    disk.MediaType = diskObject["MediaType"].ToString();
+                    disk.HealthStatus = diskObject["HealthStatus"].ToString();
 
-                    diskinfo.Add(daskinfo);
+                    diskinfo.Add(disk);
                 }
             }
 
@@ -856,14 +852,14 @@ namespace ICTDiagTool
             // 整形した実行結果をJArrayに逆シリアライズする
             var datalist = JArray.Parse(data);
 
-            foreach (JToken diskItem in datalist)
+            foreach (JToken printerItem in datalist)
             {
-                var account = (JObject)diskItem;
+                var printerObject = (JObject)printerItem;
 
                 // 情報の格納
-                printerInfo.Name = account["Name"].ToString();
-                printerInfo.DriverName = account["DriverName"].ToString();
-                printerInfo.PortName = account["PortName"].ToString();
+                printerInfo.Name = printerObject["Name"].ToString();
+                printerInfo.DriverName = printerObject["DriverName"].ToString();
+                printerInfo.PortName = printerObject["PortName"].ToString();
 
                 // The struct is copied on Add, so reusing printerInfo for the next item leaves
                 // earlier entries intact.

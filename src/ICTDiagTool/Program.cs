@@ -125,7 +125,7 @@ namespace ICTDiagTool
             mainForm.ShowDialog();
 
             // 画面表示コントロールから指示された場合は位置情報を取得する権限をオフにする
-            if (mainForm.DelCutromUrlScheme == true)
+            if (mainForm.DelCustomUrlScheme == true)
             {
                 DisplayGeolocationOff();
             }

@@ -281,19 +281,19 @@ namespace ICTDiagTool
             // template come from files next to the executable. Without it, an empty path is passed
             // to each Load and the template comes from the assembly.
             int retSwitch = Array.IndexOf(Environment.GetCommandLineArgs(), "-outsideresource");
-            string StrResAdd1StrAdd = "";
+            string configPath = "";
             List<ChartData> chartDatas = new();
 
             AppSettings appSetting = new();
             if (retSwitch == -1)
             {
-                StrResAdd1StrAdd = "";
+                configPath = "";
             }
             else
             {
-                StrResAdd1StrAdd = AppContext.BaseDirectory.TrimEnd('\\') + @"\Config\Config.json";
+                configPath = AppContext.BaseDirectory.TrimEnd('\\') + @"\Config\Config.json";
             }
-            appSetting.Load(StrResAdd1StrAdd);
+            appSetting.Load(configPath);
 
             // Checked after the settings load, so settings are loaded even when nothing is
             // written.
@@ -307,14 +307,14 @@ namespace ICTDiagTool
             {
                 if (retSwitch == -1)
                 {
-                    StrResAdd1StrAdd = "";
+                    configPath = "";
                 }
                 else
                 {
-                    StrResAdd1StrAdd = AppContext.BaseDirectory.TrimEnd('\\') + @"\Config\Survey.json";
+                    configPath = AppContext.BaseDirectory.TrimEnd('\\') + @"\Config\Survey.json";
                 }
                 // A failed load is only logged; building continues with whatever data was loaded.
-                bResult = surveyData.Load(StrResAdd1StrAdd);
+                bResult = surveyData.Load(configPath);
                 if (bResult == false)
                 {
                     logger.WriteLog("アンケート外部ファイルが読み込みできませんでした。\n" +
@@ -322,13 +322,13 @@ namespace ICTDiagTool
                 }
                 if (retSwitch == -1)
                 {
-                    StrResAdd1StrAdd = "";
+                    configPath = "";
                 }
                 else
                 {
-                    StrResAdd1StrAdd = AppContext.BaseDirectory.TrimEnd('\\') + @"\Config\Diagnosis.json";
+                    configPath = AppContext.BaseDirectory.TrimEnd('\\') + @"\Config\Diagnosis.json";
                 }
-                bResult = diagnosisProc.Load(StrResAdd1StrAdd);
+                bResult = diagnosisProc.Load(configPath);
                 if (bResult == false)
                 {
                     logger.WriteLog("診断ロジック外部ファイルが読み込みできませんでした。\n" +

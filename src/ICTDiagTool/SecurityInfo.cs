@@ -595,11 +595,11 @@ namespace ICTDiagTool
         private bool GetLMRegistryValueUInt32(string rGetValueName, ref uint uiRet)
         {
             bool bRet = true;
-            string MonthReg = @"SYSTEM\CurrentControlSet\Control\SAM";
+            string SamKeyPath = @"SYSTEM\CurrentControlSet\Control\SAM";
 
             try
             {
-                RegistryKey RegKey = Registry.LocalMachine.OpenSubKey(MonthReg);
+                RegistryKey RegKey = Registry.LocalMachine.OpenSubKey(SamKeyPath);
                 if (RegKey != null)
                 {
                     uiRet = Convert.ToUInt32(RegKey.GetValue(rGetValueName, UInt32.MaxValue));
@@ -624,7 +624,7 @@ namespace ICTDiagTool
         private bool GetRemoteLMRegistryValueUInt32(string rGetValueName, string IPAddress, string Username, string Password, ref uint uiRet)
         {
             bool bRet = true;
-            string MonthReg = @"SYSTEM\CurrentControlSet\Control\SAM";
+            string SamKeyPath = @"SYSTEM\CurrentControlSet\Control\SAM";
             uiRet = UInt32.MaxValue;
 
             ConnectionOptions connOptions = new ConnectionOptions();
@@ -642,7 +642,7 @@ namespace ICTDiagTool
                 ManagementClass registry = new ManagementClass("stdRegProv");
                 registry.Scope = scope;
                 ManagementBaseObject inParams = registry.GetMethodParameters("GetDWORDValue");
-                inParams.SetPropertyValue("sSubkeyName", MonthReg);
+                inParams.SetPropertyValue("sSubkeyName", SamKeyPath);
                 inParams.SetPropertyValue("sValueName", rGetValueName);
 
                 // GetDWORDValue is invoked twice, once to check the result and once to read it.

@@ -35,8 +35,8 @@ namespace ICTDiagTool
         /// Delegate types let Invoke marshal calls from the collection thread back to the UI
         /// thread, where WebView2 must be accessed.
         /// </summary>
-        delegate void ExecuteScriptDelegete(string script);
-        delegate string ExecuteScriptWithRetDelegete(string script);
+        delegate void ExecuteScriptDelegate(string script);
+        delegate string ExecuteScriptWithRetDelegate(string script);
         delegate void GetSurveyAnswersDelegate();
         delegate void ShowDiagnosisDelegate();
 
@@ -123,9 +123,9 @@ namespace ICTDiagTool
             string RelPath = "";
             // The WebView2 user-data folder is placed under the Windows temp directory; the
             // profile and cache are shared by every run.
-            string ExePath = Environment.ExpandEnvironmentVariables(@"%windir%\temp\webview2cache");
+            string userDataFolder = Environment.ExpandEnvironmentVariables(@"%windir%\temp\webview2cache");
 
-            CoreWebView2Environment webView2Env = await CoreWebView2Environment.CreateAsync(null, ExePath, new CoreWebView2EnvironmentOptions(null, null, null, false, null));
+            CoreWebView2Environment webView2Env = await CoreWebView2Environment.CreateAsync(null, userDataFolder, new CoreWebView2EnvironmentOptions(null, null, null, false, null));
             await webView2_survey.EnsureCoreWebView2Async(webView2Env);
             // Context menus, browser shortcuts and the status bar are turned off so the page
             // behaves like a fixed form and cannot be reloaded or navigated away from.
@@ -221,7 +221,7 @@ namespace ICTDiagTool
             script = "SetProgressStatus('progress');";
             // WebView2 may only be used on the UI thread, so the progress update is marshalled
             // with Invoke.
-            Invoke(new ExecuteScriptDelegete(ExecuteScript), script);
+            Invoke(new ExecuteScriptDelegate(ExecuteScript), script);
             try
             {
                 debugMes = "[1/5] PC情報取得中...";
@@ -374,7 +374,7 @@ namespace ICTDiagTool
             // Set to true only after every step has run, including steps that failed.
             CollectDataFin = true;
             script = "SetProgressStatus('complete');";
-            Invoke(new ExecuteScriptDelegete(ExecuteScript), script);
+            Invoke(new ExecuteScriptDelegate(ExecuteScript), script);
 
             debugMes = "自動データ収集完了";
             logger.WriteLog(debugMes, Logger.LogLevel.Info);

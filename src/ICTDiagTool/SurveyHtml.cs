@@ -30,7 +30,7 @@ namespace ICTDiagTool
         public bool CreateHtml(SurveyData survey)
         {
             bool ret = false;
-            bool ret2 = false;
+            bool active = false;
             uint survey_total;
             uint survey_cnt;
             string custom_survey_json = "";
@@ -132,11 +132,11 @@ namespace ICTDiagTool
             {
                 if (survey_cnt == 1)
                 {
-                    ret2 = true;
+                    active = true;
                 }
                 else
                 {
-                    ret2 = false;
+                    active = false;
                 }
                 if (item.Type == SurveyData.QuestionType.Single_Select || item.Type == SurveyData.QuestionType.Multiple_Select || item.Type == SurveyData.QuestionType.DropDown_List)
                 {
@@ -170,7 +170,7 @@ namespace ICTDiagTool
                 {
                     return false;
                 }
-                elm.SetAttribute("data-current", ret2.ToString().ToLower());
+                elm.SetAttribute("data-current", active.ToString().ToLower());
                 if (surveyData.Category.ContainsKey(item.Id / 100 * 100))
                 {
                     span.InnerHtml = surveyData.Category[item.Id / 100 * 100].Name;
@@ -182,7 +182,7 @@ namespace ICTDiagTool
                 }
                 elm.AppendChild(span);
                 set.AppendChild(elm);
-                html_data = CreateSurveyFieldTag(item, ret2, survey_cnt, survey_total);
+                html_data = CreateSurveyFieldTag(item, active, survey_cnt, survey_total);
                 // Appending to InnerHtml makes the parser re-parse the whole fieldset content on
                 // every question, so work grows with the number of questions.
                 field_elm.InnerHtml += html_data;

@@ -60,10 +60,10 @@ namespace ICTDiagTool
             try
             {
                 //　AND-186修正対応。　アプリケーションユーザー名が日本語だと動かない対応
-                var userDataFolder2 = System.Environment.ExpandEnvironmentVariables(@"%windir%\temp\webview2cache");
+                var userDataFolder = System.Environment.ExpandEnvironmentVariables(@"%windir%\temp\webview2cache");
 
                 // CoreWe2Environment 生成.
-                var env = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync( userDataFolder:userDataFolder2, options: new Microsoft.Web.WebView2.Core.CoreWebView2EnvironmentOptions());
+                var env = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync( userDataFolder:userDataFolder, options: new Microsoft.Web.WebView2.Core.CoreWebView2EnvironmentOptions());
 
                 // CoreWebViewを生成し WebVirw2 にセットし、環境を設定する。
                 await webView2_Terms.EnsureCoreWebView2Async(env);
