@@ -84,7 +84,7 @@ namespace ICTDiagTool
                     var reads = await res.Content.ReadAsByteArrayAsync();
                     stopWatch.Stop();
 
-                    bits = Calcbps(stopWatch.Elapsed.TotalSeconds, (long)reads.Length);
+                    bits = Calcbps(stopWatch.Elapsed.TotalSeconds, reads.Length);
 
                     bps.Add(bits);
 

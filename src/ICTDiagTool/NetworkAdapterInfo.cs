@@ -64,26 +64,10 @@ namespace ICTDiagTool
             public int signal { get { return Signal; } set { Signal = value; } }
             public int rssi { get { return Rssi; } set { Rssi = value; } }
             /// <summary>
-            /// Fields are first set to null and then overwritten with empty strings, so the final
-            /// defaults are "" for strings, null for DNSServer, and 0 for numbers.
+            /// The defaults are "" for strings, null for DNSServer, and 0 for numbers.
             /// </summary>
             public NetworkAdapter()
             {
-                IPConnectionMetric = 0;
-                SubNet = null;
-                DefaultGateway = null;
-                MACAddress = null;
-                DHCPEnabled = false;
-                DHCPServer = null;
-                DNSServer = null;
-                Speed = 0;
-                SSID = null;
-                RadioType = null;
-                authentication = null;
-                cipher = null;
-                InterfaceIndex = 0;
-                Signal = 0;
-                Rssi = 0;
                 AdapterName = "";
                 AdapterType = "";
                 IPv4 = "";

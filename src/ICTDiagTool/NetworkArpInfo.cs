@@ -285,7 +285,7 @@ namespace ICTDiagTool {
 
             foreach (var adapter in netAdapter.adapters) {
                 // 「IP_Address」が設定されていて、「Default gateway」が設定されている行は有効データ
-                if ((adapter.Subnet.Length > 0) && (adapter.Defaultgateway.Length) > 0) {
+                if ((adapter.Subnet.Length > 0) && (adapter.Defaultgateway.Length > 0)) {
                     string[] arAddress;
                     if (strForceSubnet.Length > 0) {
                         arAddress = strForceSubnet.Split(".");
@@ -511,9 +511,7 @@ namespace ICTDiagTool {
 
                     string strMAC = BitConverter.ToString(macPair, 0, macLength);
 
-                    var tmp2 = new Tuple<string, string>(resultAddress, strMAC);
-
-                    addressList.Add(tmp2);
+                    addressList.Add(new Tuple<string, string>(resultAddress, strMAC));
                 }
                 catch (Exception e) {
                     Logger logger = new Logger();

@@ -450,7 +450,7 @@ namespace ICTDiagTool
             // The disk number comes from the local Storage namespace even when the searcher was
             // built for a remote scope, so for remote machines it reflects this PC's partition
             // table.
-            q = ("SELECT DiskNumber FROM MSFT_Partition WHERE DriveLetter='" + systemDrive + "'");
+            q = "SELECT DiskNumber FROM MSFT_Partition WHERE DriveLetter='" + systemDrive + "'";
             mgmtObjSearcher = new ManagementObjectSearcher(@"root/Microsoft/Windows/Storage", q);
 
             try
@@ -559,9 +559,7 @@ namespace ICTDiagTool
                                     }
                                     catch
                                     {
-                                        {
-                                            appInfo.DisplayName = "";
-                                        }
+                                        appInfo.DisplayName = "";
                                     }
                                 }
                             }
@@ -605,16 +603,12 @@ namespace ICTDiagTool
                                 // 重複チェック
                                 for (int i = 0; i < oldAppCount; i++)
                                 {
-                                    // The entry is a struct, so appInfo is copied into the list
-                                    // and reusing it for the next subkey does not alter stored
-                                    // entries.
-                                    ApplicationInfo compTgt = appInfo;
                                     ApplicationInfo compSrc = this.applicationInfo[i];
 
-                                    if ( (compTgt.DisplayName == compSrc.DisplayName) &&
-                                         (compTgt.DisplayVersion == compSrc.DisplayVersion) &&
-                                         (compTgt.InstallDate == compSrc.InstallDate) &&
-                                         (compTgt.Publisher == compSrc.Publisher) )
+                                    if ( (appInfo.DisplayName == compSrc.DisplayName) &&
+                                         (appInfo.DisplayVersion == compSrc.DisplayVersion) &&
+                                         (appInfo.InstallDate == compSrc.InstallDate) &&
+                                         (appInfo.Publisher == compSrc.Publisher) )
                                     {
                                         // 重複した場合はインデックスをリストに追加するのみ
                                         if (duplicateIndexList.Contains(this.applicationInfo.Count) == false)
@@ -814,7 +808,7 @@ namespace ICTDiagTool
                 {
                     // Sort by device number ascending; the subtraction is fine while numbers stay
                     // small enough not to overflow int.
-                    return (int)System.Convert.ToInt32(a.DeviceId) - (int)System.Convert.ToInt32(b.DeviceId);
+                    return System.Convert.ToInt32(a.DeviceId) - System.Convert.ToInt32(b.DeviceId);
                 });
 
             return true;
@@ -839,7 +833,7 @@ namespace ICTDiagTool
             }
 
             // 実行結果の取得
-            var data = this.process.StandardOutput.Trim(); ;
+            var data = this.process.StandardOutput.Trim();
 
             /* ----- 実行結果を整形 ここから ---- */
             // 最終行に「]」最初の行に「[」を追加

@@ -26,11 +26,10 @@ namespace ICTDiagTool
             }
             catch (System.Exception ex)
             {
-                int retH = ex.HResult;
                 // 0x80070005 is the access-denied HRESULT, expected when another session owns the
                 // mutex; it is not logged. mutex stays null and createdNew false, so the app exits
                 // below.
-                if (retH != unchecked((int)0x80070005))
+                if (ex.HResult != unchecked((int)0x80070005))
                 {
                     // アクセスできない場合（HResultが0x80070005）を除いて例外内容を出力する
                     Console.WriteLine(ex.ToString());
@@ -171,8 +170,7 @@ namespace ICTDiagTool
             _ = ResourceUtils.CopyResourceFile("", "ICTDiagTool.Properties.Resources.images.geolocationoff.jpg", "");
             _ = ResourceUtils.CopyResourceFile("", "ICTDiagTool.Properties.Resources.scripts.06-errormsg.js", "");
 
-            HtmlViewer viewer = new HtmlViewer();
-            viewer = new HtmlViewer
+            HtmlViewer viewer = new HtmlViewer
             {
                 HeaderTitle = "",
                 HtmlPath = System.AppContext.BaseDirectory.TrimEnd('\\') + "\\Resource\\GeolocationOff.html",

@@ -574,7 +574,7 @@ namespace ICTDiagTool
             List<ChartData> chartDatas = new();
             foreach (var result in transferData.Data.DiagnosisResult.results)
             {
-                if ((uint)(result.id / 100) * 100 == Category)
+                if (result.id / 100 * 100 == Category)
                 {
                     ChartData chart = new();
                     // Results with no matching logic entry are dropped from both the chart and the
@@ -607,7 +607,7 @@ namespace ICTDiagTool
                         }
                         else
                         {
-                            chart.value = result.evaluation.ToString();
+                            chart.value = result.evaluation;
                         }
                         // X is shown as "-" in both the chart and the item rank.
                         if (chart.value == "X")
@@ -721,8 +721,6 @@ namespace ICTDiagTool
         /// <param name="pevent"></param>
         protected override void OnPaint(PaintEventArgs pevent)
         {
-            // This value is never used.
-            var min = Math.Min(Width, Height) / 2;
             float X = 0f;
             float Y = 0f;
             float W = this.ClientSize.Width;

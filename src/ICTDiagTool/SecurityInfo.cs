@@ -468,15 +468,12 @@ namespace ICTDiagTool
                     // one when the timestamps are equal), so the newest entry wins.
                     foreach (SecurityApp existedApp in SecurityApps)
                     {
-                        SecurityApp newApp = sApp;
-                        SecurityApp loopApp = existedApp;
-
-                        if ((newApp.DisplayName.TrimEnd(' ') == loopApp.DisplayName.TrimEnd(' ')))
+                        if (sApp.DisplayName.TrimEnd(' ') == existedApp.DisplayName.TrimEnd(' '))
                         {
                             // ConvertTimestampFormat throws on an unexpected format, and that
                             // aborts the whole product list through the catch.
-                            long loopTimestamp = ConvertTimestampFormat(loopApp.Timestamp);
-                            long newTimestamp = ConvertTimestampFormat(newApp.Timestamp);
+                            long loopTimestamp = ConvertTimestampFormat(existedApp.Timestamp);
+                            long newTimestamp = ConvertTimestampFormat(sApp.Timestamp);
 
                             if (loopTimestamp <= newTimestamp)
                             {

@@ -152,11 +152,10 @@ namespace ICTDiagTool
 
                 // Runs on the thread pool and blocks on Result, so a UI caller waits for the
                 // request to finish.
-                var ret = Task.Run(async () =>
+                bRet = Task.Run(async () =>
                 {
                     return await GetHttpContent(url);
                 }).Result;
-                bRet = ret;
             }
             else
             {

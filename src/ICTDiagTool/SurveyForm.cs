@@ -284,7 +284,7 @@ namespace ICTDiagTool
             try
             {
                 // The -noarp option skips the ARP scan completely, with no log entry.
-                if (Array.IndexOf(Environment.GetCommandLineArgs(), @"-noarp") == -1)
+                if (Array.IndexOf(Environment.GetCommandLineArgs(), "-noarp") == -1)
                 {
                     debugMes = "[3/5] ネットワーク構成(arp)情報取得中...";
                     logger.WriteLog(debugMes, Logger.LogLevel.Info);
@@ -409,7 +409,7 @@ namespace ICTDiagTool
                     answers.Add(val);
                 }
                 diagnosisProc.diagDataRef.SetDataRef(Convert.ToUInt32(item.questionId), answers);
-            } ;
+            }
 
             return ans;
         }

@@ -99,7 +99,7 @@ namespace ICTDiagTool
                 return;
             }
 
-            webView2_Terms.CoreWebView2.WebMessageReceived += webView2_Terms_WebMessageReceived; ;
+            webView2_Terms.CoreWebView2.WebMessageReceived += webView2_Terms_WebMessageReceived;
         }
 
         private void webView2_Terms_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)

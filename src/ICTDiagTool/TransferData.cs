@@ -125,19 +125,13 @@ namespace ICTDiagTool
         public void GetTosVer()
         {
             AppInformation info = new AppInformation();
-            string ToSPath = System.Environment.GetCommandLineArgs()[0];
-            int Pos = ToSPath.LastIndexOf('\\');
-
-            if (Pos != -1)
-            {
-                ToSPath = ToSPath.Substring(0, Pos);
-            }
+            int Pos;
 
             try
             {
                 // 規約ファイルの先頭行を読み込む
                 Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ICTDiagTool.Properties.Resources.ToS.html");
-                StreamReader reader = new StreamReader(@stream);
+                StreamReader reader = new StreamReader(stream);
                 string verline = reader.ReadLine();
                 reader.Close();
                 if (stream != null)
